@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Web;
 using Microsoft.AspNetCore.Http;
-using Calrara.Fx.NetCore.Security.Extensions;
 
 namespace Microsoft.AspNetCore.Http
 {

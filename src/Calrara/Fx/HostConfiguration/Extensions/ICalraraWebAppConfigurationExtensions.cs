@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Calrara.Fx.HostConfiguration;
-using Calrara.Fx.NetCore.Middlewares;
 using Calrara.Fx.NetCore.WebApp.HostConfiguration;
 using Calrara.Fx.NetCore.WebApp.Middlewares;
 using Calrara.Fx.NetCore.WebApp.Security;

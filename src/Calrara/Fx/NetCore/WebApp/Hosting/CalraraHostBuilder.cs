@@ -90,6 +90,7 @@ namespace Calrara.Fx.NetCore.WebApp.Hosting
                             })
                             .ConfigureAppConfiguration((ctx, iconfig) =>
                             {
+                                WebHostBuilderContext = ctx;
                                 // Any argument containing "--environment" forces Production,
                                 // whatever value was passed with it.
                                 if (this.Args.Where(p => p.Contains("--environment")).Any())

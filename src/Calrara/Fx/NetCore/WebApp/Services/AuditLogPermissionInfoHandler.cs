@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using Calrara.Fx.BusinessProfiles;
 using Calrara.Fx.Models.AuditLogs;
 using Calrara.Fx.Models.BusinessProfiles;
-using Calrara.Fx.Models.Exceptions;
-using Calrara.Fx.Models.Errors;
 using Calrara.Fx.Models.Extensions;
 using Calrara.Fx.Models.Security;
 using Calrara.Fx.Apps;

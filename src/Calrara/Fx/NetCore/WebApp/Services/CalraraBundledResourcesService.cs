@@ -1,11 +1,8 @@
 using Newtonsoft.Json;
 using Calrara.Fx.Caching;
 using Calrara.Fx.Models.Hosting;
-using Calrara.Fx.Models.SharedConstants;
-using Calrara.Fx.NetCore.CachingFactories;
 using Calrara.Fx.NetCore.Hosting;
 using Calrara.Fx.NetCore.WebApp.Extensions;
-using Calrara.Fx.Tasks.Helpers;
 using Calrara.Fx.Utilities;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Logging;

@@ -2,8 +2,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
 using Calrara.Fx.Contexts;
 using Calrara.Fx.Models.Language;
-using Calrara.Fx.NetCore.Contexts;
-using Calrara.Fx.Properties;
 
 namespace Calrara.Fx.NetCore.WebApp.Services
 {

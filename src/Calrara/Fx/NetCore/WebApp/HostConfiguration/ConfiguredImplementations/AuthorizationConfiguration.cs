@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using Calrara.Fx.HostConfiguration;
-using Calrara.Fx.Models.Exceptions;
 using Calrara.Fx.NetCore.WebApp.Contexts;
 using Calrara.Fx.NetCore.WebApp.Controllers;
 using Calrara.Fx.NetCore.WebApp.Security;

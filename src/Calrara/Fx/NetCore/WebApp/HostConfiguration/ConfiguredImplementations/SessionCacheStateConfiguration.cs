@@ -6,7 +6,6 @@ using Microsoft.Extensions.Options;
 using Calrara.Fx.Caching;
 using Calrara.Fx.HostConfiguration;
 using Calrara.Fx.Models.ApplicationInsights;
-using Calrara.Fx.Models.SharedConstants;
 using Calrara.Fx.NetCore.WebApp.ApplicationInsights;
 using Calrara.Fx.NetCore.WebApp.Middlewares;
 using Calrara.Fx.NetCore.WebApp.Services;

@@ -1,6 +1,5 @@
 using Calrara.Fx.Contexts.Scoped;
 using Calrara.Fx.Http.Common.RequestConfiguration;
-using Calrara.Fx.Http.Preconfigured.HttpRequestConfigurations;
 
 namespace Calrara.Fx.NetCore.WebApp.Http.Preconfigured.HttpRequestConfigurations
 {

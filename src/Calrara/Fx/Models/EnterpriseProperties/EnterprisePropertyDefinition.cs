@@ -1,0 +1,9 @@
+namespace Calrara.Fx.Models.EnterpriseProperties
+{
+    /// <summary>
+    /// Definition of an enterprise property.
+    /// </summary>
+    public class EnterprisePropertyDefinition
+    {
+    }
+}

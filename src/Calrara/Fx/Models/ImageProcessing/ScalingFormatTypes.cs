@@ -1,0 +1,28 @@
+namespace Calrara.Fx.Models.ImageProcessing
+{
+    /// <summary>
+    /// Output format of a scaled image.
+    /// </summary>
+    public enum ScalingFormatTypes
+    {
+        /// <summary>
+        /// Keep the source format.
+        /// </summary>
+        Original,
+
+        /// <summary>
+        /// JPEG.
+        /// </summary>
+        Jpeg,
+
+        /// <summary>
+        /// PNG.
+        /// </summary>
+        Png,
+
+        /// <summary>
+        /// WebP.
+        /// </summary>
+        Webp
+    }
+}

@@ -1,0 +1,13 @@
+namespace Calrara.Fx.Models.MediaPicker
+{
+    /// <summary>
+    /// A transformation applied to an image.
+    /// </summary>
+    public class MediaPickerTransformation
+    {
+        /// <summary>
+        /// Kind of transformation.
+        /// </summary>
+        public MediaPickerTransformationTypes Type { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Calrara.Fx.Models.MediaPicker
+{
+    /// <summary>
+    /// Kinds of image transformation.
+    /// </summary>
+    public enum MediaPickerTransformationTypes
+    {
+        /// <summary>
+        /// Cropping, see MediaPickerCropTransformation.
+        /// </summary>
+        Crop
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calrara.Fx.Models.Properties
+{
+    /// <summary>
+    /// Converts property values.
+    /// </summary>
+    public interface IPropertyConverter
+    {
+    }
+}

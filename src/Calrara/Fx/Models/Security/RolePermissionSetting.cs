@@ -1,0 +1,21 @@
+using System;
+using Calrara.Fx.Models.AuditLogs;
+
+namespace Calrara.Fx.Models.Security
+{
+    /// <summary>
+    /// Permission setting of one role.
+    /// </summary>
+    public class RolePermissionSetting
+    {
+        /// <summary>
+        /// Id of the role.
+        /// </summary>
+        public Guid RoleId { get; set; }
+
+        /// <summary>
+        /// Audit log information for the change.
+        /// </summary>
+        public AuditLogUpdateInfo AuditLogUpdateInfo { get; set; }
+    }
+}

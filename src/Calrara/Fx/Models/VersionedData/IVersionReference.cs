@@ -1,0 +1,9 @@
+namespace Calrara.Fx.Models.VersionedData
+{
+    /// <summary>
+    /// Reference to one version.
+    /// </summary>
+    public interface IVersionReference
+    {
+    }
+}

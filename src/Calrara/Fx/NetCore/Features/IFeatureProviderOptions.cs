@@ -1,0 +1,9 @@
+namespace Calrara.Fx.NetCore.Features
+{
+    /// <summary>
+    /// Options for registering feature handlers.
+    /// </summary>
+    public interface IFeatureProviderOptions
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calrara.Fx.NetCore.FileStorage
+{
+    /// <summary>
+    /// Stores files of one metadata type.
+    /// </summary>
+    public interface IFileStorageProvider<TFileMetadataType>
+    {
+    }
+}

@@ -1,0 +1,172 @@
+using Calrara.Fx.Caching;
+using Calrara.Fx.Contexts;
+using Calrara.Fx.Contexts.Scoped;
+using Calrara.Fx.HostConfiguration;
+using Calrara.Fx.HostConfiguration.ConfiguredImplementations;
+using Calrara.Fx.Models.AppSettings;
+using Calrara.Fx.Models.FileStorage;
+using Calrara.Fx.Models.Post;
+using Calrara.Fx.Models.Properties;
+using Calrara.Fx.Models.Properties.Primititives;
+using Calrara.Fx.Models.VersionedData;
+using Calrara.Fx.NetCore.Apps;
+using Calrara.Fx.NetCore.EnterpriseProperties;
+using Calrara.Fx.NetCore.Features;
+using Calrara.Fx.NetCore.FileStorage;
+using Calrara.Fx.NetCore.Hosting;
+using Calrara.Fx.NetCore.Post;
+using Calrara.Fx.NetCore.Repositories.Post;
+using Calrara.Fx.NetCore.Services;
+using Calrara.Fx.NetCore.VersionedData;
+using Calrara.Fx.Users;
+using Microsoft.Extensions.DependencyInjection;
+using System;
+
+namespace Calrara.Fx.NetCore.HostConfiguration
+{
+    /// <summary>
+    /// The .NET Core layer's options: each call queues its registrations on the configuration.
+    /// </summary>
+    internal class CalraraFxNetCoreConfiguration : ICalraraFxNetCoreRequiredImplementations, ICalraraFxNetCoreOptionalImplementations, ICalraraFxNetCoreEmptyConfigurationOptions, IFxAuthenticationRequiredImplementations, ICalraraFxOptionalImplementations
+    {
+        private ICalraraNetStandardConfiguration Config { get; }
+
+        public CalraraFxNetCoreConfiguration(ICalraraNetStandardConfiguration config)
+        {
+            Config = config;
+        }
+
+        /// <summary>
+        /// The services every .NET Core host of the framework relies on, registered once.
+        /// </summary>
+        internal void AddDefaults()
+        {
+            Config.RunOneTimeOnly(() =>
+            {
+                Config.ConfigureServices(services =>
+                {
+                    services.AddMemoryCache();
+                    services.AddHttpContextAccessor();
+                    services.AddSingleton<ICalraraHostingEnvironment, CalraraHostingEnvironment>();
+                    services.AddSingleton<IMimeTypeUtilService, MimeTypeUtilService>();
+                    services.AddSingleton<ICalraraMemoryCache, CalraraMemoryCache>();
+                    services.AddSingleton<ILogFileService, LogFileService>();
+
+                    services.AddScoped<ICalraraContext, CalraraContext>();
+                    services.AddScoped<ICalraraAuthenticationContext, CalraraAuthenticationContext>();
+                    services.AddScoped<CalraraScopedContext>();
+                    services.AddScoped<ICalraraScopedContext>(sp => sp.GetRequiredService<CalraraScopedContext>());
+                    services.AddScoped<IScopedContextResolver, ScopedContextResolver>();
+
+                    services.AddOptions<CalraraServicesDnsSettings>().BindConfiguration("CalraraAppSettings:CalraraServicesDnsSettings");
+                    services.AddOptions<CalraraEncryptionSettings>().BindConfiguration("CalraraAppSettings:CalraraEncryptionSettings");
+                });
+            });
+        }
+
+        public ICalraraFxNetCoreRequiredImplementations AddFxNetCoreAuthentication(Action<IFxAuthenticationRequiredImplementations> configureOptions)
+        {
+            configureOptions(this);
+            return this;
+        }
+
+        public IFxAuthenticationRequiredImplementations AddUserTokenProvider<TUserTokenProvider>() where TUserTokenProvider : class, ICalraraUserTokenProvider, IEncryptionUserTokenProvider
+        {
+            Config.ConfigureServices(services =>
+            {
+                services.AddScoped<TUserTokenProvider>();
+                services.AddScoped<ICalraraUserTokenProvider>(sp => sp.GetRequiredService<TUserTokenProvider>());
+                services.AddScoped<IEncryptionUserTokenProvider>(sp => sp.GetRequiredService<TUserTokenProvider>());
+            });
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddFeatureHandlers(Action<IFeatureProviderOptions> configureOptions)
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations ReplicateOwnPermissionToLocalDatabase<IPermissionsChangedListenerImpl, DatabaseContext>()
+            where IPermissionsChangedListenerImpl : class
+            where DatabaseContext : class
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddPostProvider<TPostType, TPostContext, TPostProviderImpl, TPostEmailHandlerImpl>(Guid sqlResourceId)
+            where TPostType : PostBaseWithContext<TPostContext>, new()
+            where TPostContext : PostBaseContext, new()
+            where TPostProviderImpl : DatabasePostStorageProvider<TPostType, TPostContext>, IPostService<TPostContext>
+            where TPostEmailHandlerImpl : class, IPostEmailHandler<TPostType, TPostContext>, new()
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddPostProvider<TPostType, TPostContext, TPostProviderImpl, TPostEmailHandlerImpl>()
+            where TPostType : PostBaseWithContext<TPostContext>, new()
+            where TPostContext : PostBaseContext, new()
+            where TPostProviderImpl : class, IPostStorageProvider<TPostType, TPostContext>, IPostService<TPostContext>
+            where TPostEmailHandlerImpl : class, IPostEmailHandler<TPostType, TPostContext>, new()
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddAppHandlers(Action<IAppProviderOptions> configureOptions)
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddEnterprisePropertyFieldProvider(Action<IEnterprisePropertyFieldProviderOptions> configureOptions)
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations SetCurrentServiceId(Guid serviceId)
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddCalraraIdentitySynchronizationCapabilities()
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddCalraraIdentityPropertyConversionCapabilities()
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations ConfigureCalraraFx(Action<ICalraraFxOptionalImplementations> configureOptions)
+        {
+            configureOptions?.Invoke(this);
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddPropertyPrimitiveCreator<TCreator, TPropertyDefinition, TPropertyValue>()
+            where TCreator : class, IPropertyDefinitionPrimitiveCreator<TPropertyDefinition, TPropertyValue>
+            where TPropertyDefinition : PropertyDefinition<TPropertyValue>, new()
+            where TPropertyValue : PropertyValue, new()
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddVersionedDataStorageCapabilities<TVersionedDataType, TPermissionCheckerImpl>(Guid sqlResourceId)
+            where TVersionedDataType : DataToVersion, new()
+            where TPermissionCheckerImpl : class, IVersionedDataTypePermissionHandler<TVersionedDataType>
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddFileStorageProvider<TFileMetadataType, TFileStorageProviderImpl>(Guid sqlResourceId)
+            where TFileMetadataType : FileMetadata, new()
+            where TFileStorageProviderImpl : class, IFileStorageProvider<TFileMetadataType>
+        {
+            return this;
+        }
+
+        public ICalraraFxNetCoreOptionalImplementations AddCalraraDataMigrationsHistory()
+        {
+            return this;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Calrara.Fx.NetCore.WebApp.HostConfiguration;
+using Calrara.Fx.NetCore.WebApp.Hosting;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using System;
+
+namespace Microsoft.AspNetCore.Hosting
+{
+    public static class CalraraWebHostBuilderExtensions
+    {
+        /// <summary>
+        /// Runs the caller's configuration against CalraraWebAppConfiguration.Instance, hands it the
+        /// final configuration before the services are added, and puts the Calrara application
+        /// pipeline in front of the app.
+        /// </summary>
+        public static IWebHostBuilder ConfigureCalraraWebAppConfiguration(this IWebHostBuilder webHostBuilder, Action<ICalraraWebAppConfiguration> configure)
+        {
+            webHostBuilder.UseDefaultCalraraHostConfigure();
+
+            configure(CalraraWebAppConfiguration.Instance);
+
+            webHostBuilder.ConfigureServices((ctx, services) =>
+                (CalraraWebAppConfiguration.Instance as CalraraWebAppConfiguration)?.InitializeConfiguration((IConfigurationRoot)ctx.Configuration));
+
+            IWebHostBuilderExtensions.Configure(webHostBuilder, (ctx, app) => { });
+
+            return webHostBuilder;
+        }
+    }
+}

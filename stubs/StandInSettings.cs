@@ -1,0 +1,37 @@
+// Settings of the stand-ins in this folder, read from the "CalraraStandIns" section of the
+// host's settings: the users, apps, app routes and roles that the platform's remote services
+// would know.
+namespace Calrara.Fx.Stubs
+{
+    public class StandInSettings
+    {
+        public const string SectionName = "CalraraStandIns";
+
+        /// <summary>Token key -> identity of a signed-in user.</summary>
+        public Dictionary<string, string> Users { get; set; } = new Dictionary<string, string>();
+
+        /// <summary>Client id -> client secret of an app.</summary>
+        public Dictionary<Guid, string> Apps { get; set; } = new Dictionary<Guid, string>();
+
+        public List<string> PrimaryResources { get; set; } = new List<string>();
+
+        public List<AppRouteSetting> AppRoutes { get; set; } = new List<AppRouteSetting>();
+
+        public List<RoleSetting> Roles { get; set; } = new List<RoleSetting>();
+    }
+
+    public class AppRouteSetting
+    {
+        public string Path { get; set; }
+        public Guid AppInstanceId { get; set; }
+        public bool AllowAnonymous { get; set; }
+        public bool AllowMobileLogin { get; set; }
+    }
+
+    public class RoleSetting
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public List<string> Members { get; set; } = new List<string>();
+    }
+}
