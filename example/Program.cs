@@ -11,6 +11,11 @@ namespace Calrara.Fx.Example
     /// </summary>
     public static class Program
     {
+        /// <summary>
+        /// This service's id.
+        /// </summary>
+        public static readonly Guid ServiceId = new Guid("9a3e5c71-2b4d-4e8f-a6c0-1d2e3f4a5b6c");
+
         public static void Main(string[] args)
         {
             CreateHost(args).Run();
@@ -21,7 +26,11 @@ namespace Calrara.Fx.Example
             return new CalraraHostBuilder(args).ConfigureCalraraFx((config, logger) =>
             {
                 config.ConfigureServices(services => services.AddCalraraStandIns());
-                config.AddCalraraFxWebApp();
+                config.AddCalraraFxWebApp(options => options
+                    .SetCurrentServiceId(ServiceId)
+                    // Browsers are sent to the sign-in page; other clients get 401.
+                    .ConfigureCalraraAuthentication(authentication => authentication
+                        .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))));
             });
         }
     }

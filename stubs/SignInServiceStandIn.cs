@@ -1,7 +1,8 @@
 // Stand-in for the platform's sign-in service (IAuthService). It is not a sign-in service: it
-// knows the users (token key -> identity) and apps (client id -> secret) listed in the settings,
-// answers any other key with a failed result that carries a login URL built from the DNS
-// settings, and creates the anonymous result.
+// knows the users (token key -> identity) and apps (client id -> secret) listed in the settings.
+// A listed user's key is exchanged for a session key, which the handler then stores in the token
+// cookie; a session key stays valid until it is invalidated. Any other key gets a failed result
+// that carries a login URL built from the DNS settings. It also creates the anonymous result.
 using Calrara.Fx;
 using Calrara.Fx.Models;
 using Calrara.Fx.Models.AppSettings;
@@ -18,7 +19,7 @@ namespace Calrara.Fx.Stubs
         internal const string AppOnlyTokenKey = "AppOnly";
         internal const string LoginPath = "/auth/login";
 
-        private static readonly ConcurrentDictionary<string, bool> InvalidatedTokenKeys = new ConcurrentDictionary<string, bool>();
+        private static readonly ConcurrentDictionary<string, string> Sessions = new ConcurrentDictionary<string, string>();
         private IOptionsMonitor<StandInSettings> Settings { get; }
         private IOptionsMonitor<CalraraServicesDnsSettings> DnsSettings { get; }
 
@@ -30,8 +31,14 @@ namespace Calrara.Fx.Stubs
 
         public ValueTask<AuthValidationResult> AuthenticateWithTokenKeyAsync(string tokenKey, bool allowSessionWithNoClaim = false, string requestUrl = null)
         {
-            if (tokenKey != null && !InvalidatedTokenKeys.ContainsKey(tokenKey) && Settings.CurrentValue.Users.TryGetValue(tokenKey, out var identity))
-                return ValueTask.FromResult<AuthValidationResult>(new AuthValidationSuccessResult { TokenKey = tokenKey, Identity = identity, CanRetrieveAccessTokens = Settings.CurrentValue.PrimaryResources.Count > 0 });
+            if (tokenKey != null && Settings.CurrentValue.Users.TryGetValue(tokenKey, out var identity))
+            {
+                var sessionKey = Guid.NewGuid().ToString("N");
+                Sessions[sessionKey] = identity;
+                return ValueTask.FromResult(Success(sessionKey, identity));
+            }
+            if (tokenKey != null && Sessions.TryGetValue(tokenKey, out identity))
+                return ValueTask.FromResult(Success(tokenKey, identity));
 
             return ValueTask.FromResult<AuthValidationResult>(new AuthValidationFailedResult
             {
@@ -41,13 +48,13 @@ namespace Calrara.Fx.Stubs
         }
 
         /// <summary>
-        /// A known, valid token key gets an access token for each resource; the token names the
+        /// A session key gets an access token for each resource; the token names the
         /// resource and the identity it was issued to.
         /// </summary>
         public ValueTask<AccessTokenCollection> GetAccessTokensWithCalraraTokenKeyAsync(string tokenKey, IEnumerable<string> resources)
         {
             var tokens = new AccessTokenCollection();
-            if (tokenKey != null && !InvalidatedTokenKeys.ContainsKey(tokenKey) && Settings.CurrentValue.Users.TryGetValue(tokenKey, out var identity))
+            if (tokenKey != null && Sessions.TryGetValue(tokenKey, out var identity))
             {
                 foreach (var resource in resources)
                     tokens[resource] = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes($"{identity}|{resource}"));
@@ -58,7 +65,7 @@ namespace Calrara.Fx.Stubs
         public ValueTask InvalidateCalraraTokenAsync(string tokenKey)
         {
             if (tokenKey != null)
-                InvalidatedTokenKeys[tokenKey] = true;
+                Sessions.TryRemove(tokenKey, out _);
             return ValueTask.CompletedTask;
         }
 
@@ -77,6 +84,11 @@ namespace Calrara.Fx.Stubs
                 TokenKey = SharedConstants.Security.AnonymousUserName,
                 Identity = SharedConstants.Security.AnonymousUserName
             });
+        }
+
+        private AuthValidationResult Success(string tokenKey, string identity)
+        {
+            return new AuthValidationSuccessResult { TokenKey = tokenKey, Identity = identity, CanRetrieveAccessTokens = Settings.CurrentValue.PrimaryResources.Count > 0 };
         }
 
         private Uri CreateLoginUrl(string requestUrl)

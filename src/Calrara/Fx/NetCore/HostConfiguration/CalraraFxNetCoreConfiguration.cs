@@ -4,6 +4,7 @@ using Calrara.Fx.Contexts.Scoped;
 using Calrara.Fx.HostConfiguration;
 using Calrara.Fx.HostConfiguration.ConfiguredImplementations;
 using Calrara.Fx.Models.AppSettings;
+using Calrara.Fx.Models.Deployments;
 using Calrara.Fx.Models.FileStorage;
 using Calrara.Fx.Models.Post;
 using Calrara.Fx.Models.Properties;
@@ -18,6 +19,7 @@ using Calrara.Fx.NetCore.Post;
 using Calrara.Fx.NetCore.Repositories.Post;
 using Calrara.Fx.NetCore.Services;
 using Calrara.Fx.NetCore.VersionedData;
+using Calrara.Fx.Tenant;
 using Calrara.Fx.Users;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -51,6 +53,8 @@ namespace Calrara.Fx.NetCore.HostConfiguration
                     services.AddSingleton<IMimeTypeUtilService, MimeTypeUtilService>();
                     services.AddSingleton<ICalraraMemoryCache, CalraraMemoryCache>();
                     services.AddSingleton<ILogFileService, LogFileService>();
+                    services.AddSingleton<ICalraraServiceDefinition>(_ => CalraraServiceDefinition.FromEnvironment());
+                    services.AddSingleton<ICalraraServices, CalraraServices>();
 
                     services.AddScoped<ICalraraContext, CalraraContext>();
                     services.AddScoped<ICalraraAuthenticationContext, CalraraAuthenticationContext>();
@@ -121,8 +125,12 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             return this;
         }
 
+        /// <summary>
+        /// Registered after the defaults, so this id replaces the one from the environment.
+        /// </summary>
         public ICalraraFxNetCoreOptionalImplementations SetCurrentServiceId(Guid serviceId)
         {
+            Config.ConfigureServices(services => services.AddSingleton<ICalraraServiceDefinition>(new CalraraServiceDefinition(serviceId)));
             return this;
         }
 
