@@ -71,7 +71,7 @@ namespace Calrara.Fx.Stubs
 
         public ValueTask<AuthValidationResult> AuthenticateWithAppContextAsync(Guid clientId, string clientSecret)
         {
-            if (Settings.CurrentValue.Apps.TryGetValue(clientId, out var secret) && secret == clientSecret)
+            if (Settings.CurrentValue.Apps.TryGetValue(clientId.ToString(), out var secret) && secret == clientSecret)
                 return ValueTask.FromResult<AuthValidationResult>(new AuthValidationSuccessResult { TokenKey = AppOnlyTokenKey, Identity = clientId.ToString() });
 
             return ValueTask.FromResult<AuthValidationResult>(new AuthValidationFailedResult { Reason = "Unknown app or wrong secret." });

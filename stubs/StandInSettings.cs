@@ -11,7 +11,7 @@ namespace Calrara.Fx.Stubs
         public Dictionary<string, string> Users { get; set; } = new Dictionary<string, string>();
 
         /// <summary>Client id -> client secret of an app.</summary>
-        public Dictionary<Guid, string> Apps { get; set; } = new Dictionary<Guid, string>();
+        public Dictionary<string, string> Apps { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public List<string> PrimaryResources { get; set; } = new List<string>();
 

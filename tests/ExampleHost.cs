@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using Calrara.Fx.Example;
+using Calrara.Fx.NetCore.WebApp.HostConfiguration;
 using Microsoft.Extensions.Hosting;
 
 namespace Calrara.Fx.NetCore.WebApp.Tests
@@ -28,6 +29,22 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             return client;
         }
 
+        /// <summary>
+        /// A client signed in as the user whose token key is given (Base64Url of the token JSON in
+        /// the CalraraTokenKey header).
+        /// </summary>
+        public static async Task<HttpClient> ClientAsync(string tokenKey)
+        {
+            var client = await ClientAsync();
+            client.DefaultRequestHeaders.Add("CalraraTokenKey", EncodeToken(tokenKey));
+            return client;
+        }
+
+        public static string EncodeToken(string tokenKey)
+        {
+            return Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Encode($"{{\"TokenKey\":\"{tokenKey}\"}}");
+        }
+
         public static async Task<IServiceProvider> ServicesAsync()
         {
             return (await Started.Value).Services;
@@ -42,6 +59,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             Directory.SetCurrentDirectory(ContentRoot);
 
             BaseAddress = $"http://127.0.0.1:{FreePort()}";
+            CalraraWebAppConfiguration.Instance.ManuallyRegisterController().Add<CallerController>();
             var host = Program.CreateHost(new[] { "--urls", BaseAddress }).Build();
             await host.StartAsync();
             return host;
