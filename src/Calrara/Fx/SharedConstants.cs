@@ -96,9 +96,9 @@ namespace Calrara.Fx
                 public static class OutPut
                 {
                     /// <summary>
-                    /// Relative folder the bundles are written to: wwwroot/calrara/dist/bundles.
+                    /// Full path of the web root's calrara/dist/bundles folder; the host's content root is the current directory.
                     /// </summary>
-                    public static string BundleDistributionPath { get; } = global::System.IO.Path.Combine("wwwroot", "calrara", "dist", "bundles");
+                    public static string BundleDistributionPath => global::System.IO.Path.GetFullPath(global::System.IO.Path.Combine("wwwroot", "calrara", "dist", "bundles"));
                 }
             }
         }

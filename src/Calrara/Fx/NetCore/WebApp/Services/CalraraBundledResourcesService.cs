@@ -24,6 +24,8 @@ namespace Calrara.Fx.NetCore.WebApp.Services
         private Dictionary<string, string> BrotliHashMappings { get; set; }
         private ICalraraCacheWithKeyHelper<ICalraraMemoryCache> CacheHelper { get; }
         private ICalraraHostingEnvironment CalraraEnvironment { get; }
+        // Held here, so the watcher lives as long as the service.
+        private FileSystemWatcher BundleWatcher { get; set; }
 
         public CalraraBundledResourcesService(ICalraraMemoryCache calraraMemoryCache, IWebHostEnvironment hostingEnvironment, ICalraraHostingEnvironment calraraEnvironment, ILogger<CalraraBundledResourcesService> logger)
         {
@@ -36,7 +38,7 @@ namespace Calrara.Fx.NetCore.WebApp.Services
             if (CalraraEnvironment.Environment == CalraraHostingEnvironments.Development || CalraraEnvironment.Environment == CalraraHostingEnvironments.UnitTest)
             {
 
-                FileSystemWatcher watcherResoures = new FileSystemWatcher
+                FileSystemWatcher watcherResoures = BundleWatcher = new FileSystemWatcher
                 {
                     NotifyFilter = NotifyFilters.CreationTime | NotifyFilters.DirectoryName
                     | NotifyFilters.LastWrite,
@@ -46,6 +48,7 @@ namespace Calrara.Fx.NetCore.WebApp.Services
                 watcherResoures.Changed += OnDiskResourcesChanged;
                 watcherResoures.Deleted += OnDiskResourcesChanged;
                 watcherResoures.Renamed += OnDiskResourcesChanged;
+                watcherResoures.EnableRaisingEvents = true;
             }
 
             ScanAllBundlesFromDisk();
