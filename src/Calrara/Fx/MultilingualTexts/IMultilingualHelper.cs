@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Calrara.Fx.MultilingualTexts
@@ -9,8 +10,9 @@ namespace Calrara.Fx.MultilingualTexts
     public interface IMultilingualHelper
     {
         /// <summary>
-        /// Gets the value in the default language of the business profile.
+        /// Gets the text (language -> text) in the default language of the business profile, or
+        /// null.
         /// </summary>
-        ValueTask<string> GetDafaultValue(object multilingualValue, Guid businessProfileId);
+        ValueTask<string> GetDafaultValue(Dictionary<string, string> multilingualValue, Guid businessProfileId);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Calrara.Fx.Models.Apps
 {
@@ -18,8 +19,8 @@ namespace Calrara.Fx.Models.Apps
         public Guid BusinessProfileId { get; set; }
 
         /// <summary>
-        /// Multilingual title.
+        /// Multilingual title: language -> text.
         /// </summary>
-        public object Title { get; set; }
+        public Dictionary<string, string> Title { get; set; }
     }
 }

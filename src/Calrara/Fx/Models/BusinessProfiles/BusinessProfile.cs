@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Calrara.Fx.Models.BusinessProfiles
 {
@@ -13,8 +14,13 @@ namespace Calrara.Fx.Models.BusinessProfiles
         public Guid Id { get; set; }
 
         /// <summary>
-        /// Multilingual name.
+        /// Multilingual name: language -> text.
         /// </summary>
-        public object Name { get; set; }
+        public Dictionary<string, string> Name { get; set; }
+
+        /// <summary>
+        /// The profile's default language, a key of its multilingual values.
+        /// </summary>
+        public string DefaultLanguage { get; set; }
     }
 }

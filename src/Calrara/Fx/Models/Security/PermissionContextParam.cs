@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
 namespace Calrara.Fx.Models.Security
 {
     /// <summary>
@@ -5,5 +9,11 @@ namespace Calrara.Fx.Models.Security
     /// </summary>
     public class PermissionContextParam
     {
+        /// <summary>
+        /// The context's members as sent (e.g. profileId, appInstanceId), kept so that the context
+        /// can be cast to its business-profile or app-instance form.
+        /// </summary>
+        [JsonExtensionData]
+        public IDictionary<string, JToken> Values { get; set; }
     }
 }

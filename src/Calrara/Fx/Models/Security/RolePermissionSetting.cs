@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Calrara.Fx.Models.AuditLogs;
 
 namespace Calrara.Fx.Models.Security
@@ -12,6 +13,11 @@ namespace Calrara.Fx.Models.Security
         /// Id of the role.
         /// </summary>
         public Guid RoleId { get; set; }
+
+        /// <summary>
+        /// Identities that hold the role after the change; null leaves them as they are.
+        /// </summary>
+        public List<string> Members { get; set; }
 
         /// <summary>
         /// Audit log information for the change.

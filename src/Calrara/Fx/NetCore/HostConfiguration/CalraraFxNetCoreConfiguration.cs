@@ -10,6 +10,7 @@ using Calrara.Fx.Models.Post;
 using Calrara.Fx.Models.Properties;
 using Calrara.Fx.Models.Properties.Primititives;
 using Calrara.Fx.Models.VersionedData;
+using Calrara.Fx.MultilingualTexts;
 using Calrara.Fx.NetCore.Apps;
 using Calrara.Fx.NetCore.EnterpriseProperties;
 using Calrara.Fx.NetCore.Features;
@@ -61,6 +62,7 @@ namespace Calrara.Fx.NetCore.HostConfiguration
                     services.AddScoped<CalraraScopedContext>();
                     services.AddScoped<ICalraraScopedContext>(sp => sp.GetRequiredService<CalraraScopedContext>());
                     services.AddScoped<IScopedContextResolver, ScopedContextResolver>();
+                    services.AddScoped<IMultilingualHelper, MultilingualHelper>();
 
                     services.AddOptions<CalraraServicesDnsSettings>().BindConfiguration("CalraraAppSettings:CalraraServicesDnsSettings");
                     services.AddOptions<CalraraEncryptionSettings>().BindConfiguration("CalraraAppSettings:CalraraEncryptionSettings");
