@@ -1,5 +1,7 @@
 // Part of the stand-in for the platform's permission service: the roles and their members, first
-// read from the settings and then changed in memory by permission updates.
+// read from the settings and then changed in memory by permission updates, which are kept with
+// their audit-log info.
+using Calrara.Fx.Models.Security;
 using Microsoft.Extensions.Options;
 
 namespace Calrara.Fx.Stubs
@@ -8,10 +10,11 @@ namespace Calrara.Fx.Stubs
     {
         private readonly object _lock = new object();
         private readonly Dictionary<Guid, RoleSetting> _roles;
+        private readonly List<RolePermissionSetting> _applied = new List<RolePermissionSetting>();
 
         public RoleStore(IOptions<StandInSettings> settings)
         {
-            _roles = settings.Value.Roles.ToDictionary(r => r.Id, r => new RoleSetting { Id = r.Id, Name = r.Name, Members = r.Members.ToList() });
+            _roles = settings.Value.Roles.ToDictionary(r => r.Id, r => new RoleSetting { Id = r.Id, Name = r.Name, Members = r.Members.ToList(), AdministratorRoleIds = r.AdministratorRoleIds.ToList() });
         }
 
         public RoleSetting Find(Guid roleId)
@@ -33,6 +36,31 @@ namespace Calrara.Fx.Stubs
                 if (_roles.TryGetValue(roleId, out var role))
                     role.Members = members.ToList();
             }
+        }
+
+        /// <summary>True when the identity holds one of the roles that administer the role.</summary>
+        public bool Administers(Guid roleId, string identity)
+        {
+            lock (_lock)
+                return _roles.TryGetValue(roleId, out var role) && role.AdministratorRoleIds.Any(id => IsMember(id, identity));
+        }
+
+        /// <summary>Sets the role's members (unless the setting has none) and keeps the setting.</summary>
+        public void Apply(RolePermissionSetting setting)
+        {
+            lock (_lock)
+            {
+                if (setting.Members != null)
+                    SetMembers(setting.RoleId, setting.Members);
+                _applied.Add(setting);
+            }
+        }
+
+        /// <summary>The settings applied so far, with their audit-log info.</summary>
+        public List<RolePermissionSetting> GetAppliedSettings()
+        {
+            lock (_lock)
+                return _applied.ToList();
         }
     }
 }

@@ -1,5 +1,7 @@
 // Registers the stand-ins of this folder for the platform's remote services.
 using Calrara.Fx.AppRoutes;
+using Calrara.Fx.Apps;
+using Calrara.Fx.BusinessProfiles;
 using Calrara.Fx.Security;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -15,6 +17,10 @@ namespace Calrara.Fx.Stubs
             services.AddSingleton<IAzureAdResources, AzureAdResourcesStandIn>();
             services.AddSingleton<IAppRouteService, AppRouteServiceStandIn>();
             services.AddScoped<ICalraraAuthorizationService, AuthorizationServiceStandIn>();
+            services.AddScoped<IPermissionStore, PermissionStoreStandIn>();
+            services.AddScoped<IPermissionStoreChangedHelperForCurrentIdentity, PermissionStoreChangedHelperStandIn>();
+            services.AddSingleton<IBusinessProfilesService, BusinessProfilesServiceStandIn>();
+            services.AddSingleton<IAppService, AppServiceStandIn>();
             return services;
         }
     }

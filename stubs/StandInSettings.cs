@@ -1,6 +1,9 @@
 // Settings of the stand-ins in this folder, read from the "CalraraStandIns" section of the
-// host's settings: the users, apps, app routes and roles that the platform's remote services
-// would know.
+// host's settings: the users, apps, app routes, roles, business profiles and app instances that
+// the platform's remote services would know.
+using Calrara.Fx.Models.Apps;
+using Calrara.Fx.Models.BusinessProfiles;
+
 namespace Calrara.Fx.Stubs
 {
     public class StandInSettings
@@ -18,6 +21,10 @@ namespace Calrara.Fx.Stubs
         public List<AppRouteSetting> AppRoutes { get; set; } = new List<AppRouteSetting>();
 
         public List<RoleSetting> Roles { get; set; } = new List<RoleSetting>();
+
+        public List<BusinessProfile> BusinessProfiles { get; set; } = new List<BusinessProfile>();
+
+        public List<AppInstance> AppInstances { get; set; } = new List<AppInstance>();
     }
 
     public class AppRouteSetting
@@ -33,5 +40,8 @@ namespace Calrara.Fx.Stubs
         public Guid Id { get; set; }
         public string Name { get; set; }
         public List<string> Members { get; set; } = new List<string>();
+
+        /// <summary>Roles whose members may change this role's members.</summary>
+        public List<Guid> AdministratorRoleIds { get; set; } = new List<Guid>();
     }
 }
