@@ -11,5 +11,10 @@ namespace Calrara.Fx.Models.Post
         /// Id of the owning Calrara service.
         /// </summary>
         public Guid CalraraServiceId { get; set; }
+
+        /// <summary>
+        /// Id of the topic the post belongs to.
+        /// </summary>
+        public Guid TopicId { get; set; }
     }
 }

@@ -1,3 +1,7 @@
+using System;
+using System.Threading.Tasks;
+using Calrara.Fx.Models.Post;
+
 namespace Calrara.Fx.NetCore.Post
 {
     /// <summary>
@@ -5,5 +9,9 @@ namespace Calrara.Fx.NetCore.Post
     /// </summary>
     public interface IPostEmailHandler<TPostType, TPostContext>
     {
+        /// <summary>
+        /// Called by the store once a post is created; services are those of the request.
+        /// </summary>
+        ValueTask PostCreatedAsync(IPersistedPost<TPostType> post, IServiceProvider services);
     }
 }
