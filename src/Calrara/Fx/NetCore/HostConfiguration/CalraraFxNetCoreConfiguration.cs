@@ -103,6 +103,16 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             where TPostProviderImpl : DatabasePostStorageProvider<TPostType, TPostContext>, IPostService<TPostContext>
             where TPostEmailHandlerImpl : class, IPostEmailHandler<TPostType, TPostContext>, new()
         {
+            Config.ConfigureServices(services =>
+            {
+                services.AddSingleton<IPostEmailHandler<TPostType, TPostContext>>(new TPostEmailHandlerImpl());
+                services.AddScoped<IPostService<TPostContext>>(sp =>
+                {
+                    var provider = ActivatorUtilities.CreateInstance<TPostProviderImpl>(sp);
+                    provider.Initialize(sp, sqlResourceId);
+                    return provider;
+                });
+            });
             return this;
         }
 
@@ -112,6 +122,11 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             where TPostProviderImpl : class, IPostStorageProvider<TPostType, TPostContext>, IPostService<TPostContext>
             where TPostEmailHandlerImpl : class, IPostEmailHandler<TPostType, TPostContext>, new()
         {
+            Config.ConfigureServices(services =>
+            {
+                services.AddSingleton<IPostEmailHandler<TPostType, TPostContext>>(new TPostEmailHandlerImpl());
+                services.AddScoped<IPostService<TPostContext>, TPostProviderImpl>();
+            });
             return this;
         }
 
