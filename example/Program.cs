@@ -1,3 +1,4 @@
+using Calrara.Fx.Example.Posts;
 using Calrara.Fx.HostConfiguration.Extensions;
 using Calrara.Fx.NetCore.HostConfiguration;
 using Calrara.Fx.NetCore.WebApp.Hosting;
@@ -28,6 +29,7 @@ namespace Calrara.Fx.Example
                 config.ConfigureServices(services => services.AddCalraraStandIns());
                 config.AddCalraraFxWebApp(options => options
                     .SetCurrentServiceId(ServiceId)
+                    .AddPostProvider<Comment, CommentContext, CommentStorageProvider, CommentEmailHandler>(CommentStorageProvider.SqlResourceId)
                     // Browsers are sent to the sign-in page; other clients get 401.
                     .ConfigureCalraraAuthentication(authentication => authentication
                         .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))));
