@@ -28,6 +28,7 @@ namespace Calrara.Fx.Example
                 config.ConfigureServices(services => services.AddCalraraStandIns());
                 config.AddCalraraFxWebApp(options => options
                     .SetCurrentServiceId(ServiceId)
+                    .AddFeatureHandlers(features => features.AddTargetResolver<SiteFeatureTargetResolver>())
                     // Browsers are sent to the sign-in page; other clients get 401.
                     .ConfigureCalraraAuthentication(authentication => authentication
                         .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))));

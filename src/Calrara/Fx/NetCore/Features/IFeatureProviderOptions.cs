@@ -1,3 +1,5 @@
+using Calrara.Fx.NetCore.Features.TargetResolvers;
+
 namespace Calrara.Fx.NetCore.Features
 {
     /// <summary>
@@ -5,5 +7,9 @@ namespace Calrara.Fx.NetCore.Features
     /// </summary>
     public interface IFeatureProviderOptions
     {
+        /// <summary>
+        /// Hands in a feature target resolver, which requests then name by its full type name.
+        /// </summary>
+        IFeatureProviderOptions AddTargetResolver<TResolver>() where TResolver : class, IFeatureTargetResolver;
     }
 }

@@ -13,6 +13,7 @@ using Calrara.Fx.Models.VersionedData;
 using Calrara.Fx.NetCore.Apps;
 using Calrara.Fx.NetCore.EnterpriseProperties;
 using Calrara.Fx.NetCore.Features;
+using Calrara.Fx.NetCore.Features.TargetResolvers;
 using Calrara.Fx.NetCore.FileStorage;
 using Calrara.Fx.NetCore.Hosting;
 using Calrara.Fx.NetCore.Post;
@@ -61,6 +62,7 @@ namespace Calrara.Fx.NetCore.HostConfiguration
                     services.AddScoped<CalraraScopedContext>();
                     services.AddScoped<ICalraraScopedContext>(sp => sp.GetRequiredService<CalraraScopedContext>());
                     services.AddScoped<IScopedContextResolver, ScopedContextResolver>();
+                    services.AddScoped<IFeatureTargetResolverFactory, FeatureTargetResolverFactory>();
 
                     services.AddOptions<CalraraServicesDnsSettings>().BindConfiguration("CalraraAppSettings:CalraraServicesDnsSettings");
                     services.AddOptions<CalraraEncryptionSettings>().BindConfiguration("CalraraAppSettings:CalraraEncryptionSettings");
@@ -87,6 +89,9 @@ namespace Calrara.Fx.NetCore.HostConfiguration
 
         public ICalraraFxNetCoreOptionalImplementations AddFeatureHandlers(Action<IFeatureProviderOptions> configureOptions)
         {
+            var options = new FeatureProviderOptions();
+            configureOptions(options);
+            Config.ConfigureServices(services => services.AddSingleton(options));
             return this;
         }
 
