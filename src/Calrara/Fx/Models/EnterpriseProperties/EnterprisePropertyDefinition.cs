@@ -5,5 +5,9 @@ namespace Calrara.Fx.Models.EnterpriseProperties
     /// </summary>
     public class EnterprisePropertyDefinition
     {
+        /// <summary>
+        /// Internal name of the property.
+        /// </summary>
+        public string InternalName { get; set; }
     }
 }

@@ -12,6 +12,7 @@ using Calrara.Fx.Models.Properties.Primititives;
 using Calrara.Fx.Models.VersionedData;
 using Calrara.Fx.NetCore.Apps;
 using Calrara.Fx.NetCore.EnterpriseProperties;
+using Calrara.Fx.NetCore.EnterpriseProperties.Services;
 using Calrara.Fx.NetCore.Features;
 using Calrara.Fx.NetCore.Features.TargetResolvers;
 using Calrara.Fx.NetCore.FileStorage;
@@ -63,6 +64,8 @@ namespace Calrara.Fx.NetCore.HostConfiguration
                     services.AddScoped<ICalraraScopedContext>(sp => sp.GetRequiredService<CalraraScopedContext>());
                     services.AddScoped<IScopedContextResolver, ScopedContextResolver>();
                     services.AddScoped<IFeatureTargetResolverFactory, FeatureTargetResolverFactory>();
+                    services.AddScoped<QueryableEnterprisePropertyDbContext>();
+                    services.AddScoped<IQueryableEnterprisePropertyService, QueryableEnterprisePropertyService>();
 
                     services.AddOptions<CalraraServicesDnsSettings>().BindConfiguration("CalraraAppSettings:CalraraServicesDnsSettings");
                     services.AddOptions<CalraraEncryptionSettings>().BindConfiguration("CalraraAppSettings:CalraraEncryptionSettings");

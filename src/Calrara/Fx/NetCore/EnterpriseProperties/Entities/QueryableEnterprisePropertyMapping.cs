@@ -5,5 +5,14 @@ namespace Calrara.Fx.NetCore.EnterpriseProperties.Entities
     /// </summary>
     public class QueryableEnterprisePropertyMapping
     {
+        /// <summary>
+        /// The table whose rows the property is queried on.
+        /// </summary>
+        public string TableName { get; set; }
+
+        /// <summary>
+        /// Internal name of the enterprise property.
+        /// </summary>
+        public string InternalName { get; set; }
     }
 }
