@@ -30,6 +30,7 @@ namespace Calrara.Fx.Example
                 config.AddCalraraFxWebApp(options => options
                     .SetCurrentServiceId(ServiceId)
                     .AddPostProvider<Comment, CommentContext, CommentStorageProvider, CommentEmailHandler>(CommentStorageProvider.SqlResourceId)
+                    .AddFeatureHandlers(features => features.AddTargetResolver<SiteFeatureTargetResolver>())
                     // Browsers are sent to the sign-in page; other clients get 401.
                     .ConfigureCalraraAuthentication(authentication => authentication
                         .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))));

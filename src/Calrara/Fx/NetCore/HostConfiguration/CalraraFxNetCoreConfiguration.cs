@@ -13,7 +13,9 @@ using Calrara.Fx.Models.VersionedData;
 using Calrara.Fx.MultilingualTexts;
 using Calrara.Fx.NetCore.Apps;
 using Calrara.Fx.NetCore.EnterpriseProperties;
+using Calrara.Fx.NetCore.EnterpriseProperties.Services;
 using Calrara.Fx.NetCore.Features;
+using Calrara.Fx.NetCore.Features.TargetResolvers;
 using Calrara.Fx.NetCore.FileStorage;
 using Calrara.Fx.NetCore.Hosting;
 using Calrara.Fx.NetCore.Post;
@@ -63,6 +65,9 @@ namespace Calrara.Fx.NetCore.HostConfiguration
                     services.AddScoped<ICalraraScopedContext>(sp => sp.GetRequiredService<CalraraScopedContext>());
                     services.AddScoped<IScopedContextResolver, ScopedContextResolver>();
                     services.AddScoped<IMultilingualHelper, MultilingualHelper>();
+                    services.AddScoped<IFeatureTargetResolverFactory, FeatureTargetResolverFactory>();
+                    services.AddScoped<QueryableEnterprisePropertyDbContext>();
+                    services.AddScoped<IQueryableEnterprisePropertyService, QueryableEnterprisePropertyService>();
 
                     services.AddOptions<CalraraServicesDnsSettings>().BindConfiguration("CalraraAppSettings:CalraraServicesDnsSettings");
                     services.AddOptions<CalraraEncryptionSettings>().BindConfiguration("CalraraAppSettings:CalraraEncryptionSettings");
@@ -89,6 +94,9 @@ namespace Calrara.Fx.NetCore.HostConfiguration
 
         public ICalraraFxNetCoreOptionalImplementations AddFeatureHandlers(Action<IFeatureProviderOptions> configureOptions)
         {
+            var options = new FeatureProviderOptions();
+            configureOptions(options);
+            Config.ConfigureServices(services => services.AddSingleton(options));
             return this;
         }
 
