@@ -1,8 +1,11 @@
+using Newtonsoft.Json;
+
 namespace Calrara.Fx.Models.FileStorage
 {
     /// <summary>
     /// A stored file with its metadata.
     /// </summary>
+    [JsonConverter(typeof(PersistedFileConverter))]
     public interface IPersistedFile<TFileMetadataType> where TFileMetadataType : FileMetadata
     {
         /// <summary>

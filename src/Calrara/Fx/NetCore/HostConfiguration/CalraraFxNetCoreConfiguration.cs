@@ -21,6 +21,7 @@ using Calrara.Fx.NetCore.Services;
 using Calrara.Fx.NetCore.VersionedData;
 using Calrara.Fx.Tenant;
 using Calrara.Fx.Users;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 
@@ -169,6 +170,12 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             where TFileMetadataType : FileMetadata, new()
             where TFileStorageProviderImpl : class, IFileStorageProvider<TFileMetadataType>
         {
+            Config.ConfigureServices(services =>
+            {
+                services.AddScoped<IFileStorageProvider<TFileMetadataType>, TFileStorageProviderImpl>();
+                services.AddScoped<IFileStorageService<TFileMetadataType>>(sp => new FileStorageService<TFileMetadataType>(
+                    sp.GetRequiredService<IFileStorageProvider<TFileMetadataType>>(), sp.GetRequiredService<IConfiguration>(), sqlResourceId));
+            });
             return this;
         }
 
