@@ -28,6 +28,8 @@ namespace Calrara.Fx.Example
                 config.ConfigureServices(services => services.AddCalraraStandIns());
                 config.AddCalraraFxWebApp(options => options
                     .SetCurrentServiceId(ServiceId)
+                    // Files of DocumentMetadata: records in the SQL resource below, content under the content root.
+                    .AddFileStorageProvider<DocumentMetadata, ContentFolderFileStorageProvider>(new Guid("e2a7c5d1-8b3f-4a69-9c12-3f4d5e6a7b8c"))
                     // Browsers are sent to the sign-in page; other clients get 401.
                     .ConfigureCalraraAuthentication(authentication => authentication
                         .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))));
