@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using System;
 
 namespace Calrara.Fx.Models.MediaPicker
@@ -10,11 +11,13 @@ namespace Calrara.Fx.Models.MediaPicker
         /// <summary>
         /// Id of the Calrara service that owns the context.
         /// </summary>
+        [JsonProperty]
         public abstract Guid CalraraServiceId { get; protected set; }
 
         /// <summary>
         /// Id of the storage provider context.
         /// </summary>
+        [JsonProperty]
         public abstract Guid StorageProviderContextId { get; protected set; }
     }
 }

@@ -1,8 +1,11 @@
+using Newtonsoft.Json;
+
 namespace Calrara.Fx.Models.MediaPicker
 {
     /// <summary>
     /// A transformation applied to an image.
     /// </summary>
+    [JsonConverter(typeof(MediaPickerTransformationJsonConverter))]
     public class MediaPickerTransformation
     {
         /// <summary>

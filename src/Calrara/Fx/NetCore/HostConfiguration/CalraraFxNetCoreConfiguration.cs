@@ -3,6 +3,9 @@ using Calrara.Fx.Contexts;
 using Calrara.Fx.Contexts.Scoped;
 using Calrara.Fx.HostConfiguration;
 using Calrara.Fx.HostConfiguration.ConfiguredImplementations;
+using Calrara.Fx.ImageProcessing;
+using Calrara.Fx.MediaPicker;
+using Calrara.Fx.MediaPicker.Internal;
 using Calrara.Fx.Models.AppSettings;
 using Calrara.Fx.Models.Deployments;
 using Calrara.Fx.Models.FileStorage;
@@ -11,16 +14,21 @@ using Calrara.Fx.Models.Properties;
 using Calrara.Fx.Models.Properties.Primititives;
 using Calrara.Fx.Models.VersionedData;
 using Calrara.Fx.NetCore.Apps;
+using Calrara.Fx.NetCore.Data;
 using Calrara.Fx.NetCore.EnterpriseProperties;
 using Calrara.Fx.NetCore.Features;
 using Calrara.Fx.NetCore.FileStorage;
 using Calrara.Fx.NetCore.Hosting;
+using Calrara.Fx.NetCore.ImageProcessing;
+using Calrara.Fx.NetCore.MediaPicker;
 using Calrara.Fx.NetCore.Post;
 using Calrara.Fx.NetCore.Repositories.Post;
 using Calrara.Fx.NetCore.Services;
 using Calrara.Fx.NetCore.VersionedData;
 using Calrara.Fx.Tenant;
 using Calrara.Fx.Users;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 
@@ -64,6 +72,17 @@ namespace Calrara.Fx.NetCore.HostConfiguration
 
                     services.AddOptions<CalraraServicesDnsSettings>().BindConfiguration("CalraraAppSettings:CalraraServicesDnsSettings");
                     services.AddOptions<CalraraEncryptionSettings>().BindConfiguration("CalraraAppSettings:CalraraEncryptionSettings");
+
+                    // Media picker: image records in the service's own database (ConnectionStrings:{service id}).
+                    services.AddSingleton<ICalraraSynchronizedMemoryCache, CalraraSynchronizedMemoryCache>();
+                    services.AddSingleton(sp => new CalraraTargetedSynchronizedMemoryCache(sp.GetRequiredService<ICalraraSynchronizedMemoryCache>()));
+                    services.AddSingleton<IImageProcessingService, ImageProcessingService>();
+                    services.AddOptions<MediaPickerSettings>().BindConfiguration("CalraraAppSettings:MediaPickerSettings");
+                    services.AddDbContext<MediaPickerDbContext>((sp, options) => options.UseSqlite(
+                        SqlResourceDatabase.GetConnectionString(sp.GetRequiredService<IConfiguration>(), sp.GetRequiredService<ICalraraServices>().Current.Id)));
+                    services.AddScoped<MediaPickerService>();
+                    services.AddScoped<IMediaPickerService>(sp => sp.GetRequiredService<MediaPickerService>());
+                    services.AddScoped<IInternalMediaPickerService>(sp => sp.GetRequiredService<MediaPickerService>());
                 });
             });
         }
