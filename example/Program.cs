@@ -1,5 +1,7 @@
+using Calrara.Fx.Example.MediaPicker;
 using Calrara.Fx.HostConfiguration.Extensions;
 using Calrara.Fx.NetCore.HostConfiguration;
+using Calrara.Fx.NetCore.WebApp.Controllers.MediaPicker;
 using Calrara.Fx.NetCore.WebApp.Hosting;
 using Calrara.Fx.Stubs;
 
@@ -30,7 +32,11 @@ namespace Calrara.Fx.Example
                     .SetCurrentServiceId(ServiceId)
                     // Browsers are sent to the sign-in page; other clients get 401.
                     .ConfigureCalraraAuthentication(authentication => authentication
-                        .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))));
+                        .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))
+                        // Images of a context whose options allow anonymous readers are served without sign-in.
+                        .ConfigureAllowAnonymous(MediaPickerSecurityConfiguration.AllowAnonymousConfiguration))
+                    .AddMediaPickerStorageProvider<PrivateImages, FolderImageStorageProvider>()
+                    .AddMediaPickerStorageProvider<PublicImages, FolderImageStorageProvider>(mediaPicker => mediaPicker.AllowAnonymousReader = true));
             });
         }
     }
