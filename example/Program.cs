@@ -1,6 +1,8 @@
 using Calrara.Fx.Example.Posts;
+using Calrara.Fx.Example.MediaPicker;
 using Calrara.Fx.HostConfiguration.Extensions;
 using Calrara.Fx.NetCore.HostConfiguration;
+using Calrara.Fx.NetCore.WebApp.Controllers.MediaPicker;
 using Calrara.Fx.NetCore.WebApp.Hosting;
 using Calrara.Fx.Stubs;
 
@@ -35,7 +37,11 @@ namespace Calrara.Fx.Example
                     .AddFileStorageProvider<DocumentMetadata, ContentFolderFileStorageProvider>(new Guid("e2a7c5d1-8b3f-4a69-9c12-3f4d5e6a7b8c"))
                     // Browsers are sent to the sign-in page; other clients get 401.
                     .ConfigureCalraraAuthentication(authentication => authentication
-                        .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))));
+                        .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))
+                        // Images of a context whose options allow anonymous readers are served without sign-in.
+                        .ConfigureAllowAnonymous(MediaPickerSecurityConfiguration.AllowAnonymousConfiguration))
+                    .AddMediaPickerStorageProvider<PrivateImages, FolderImageStorageProvider>()
+                    .AddMediaPickerStorageProvider<PublicImages, FolderImageStorageProvider>(mediaPicker => mediaPicker.AllowAnonymousReader = true));
             });
         }
     }
