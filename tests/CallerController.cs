@@ -75,8 +75,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
                 Named = HttpContext.GetCalraraParameter(name),
                 AbsoluteUrl = Request.GetAbsoluteUrl(),
                 CurrentUrl = Request.GetCurrentRequestUrl(),
-                RequestEtag = Request.Headers.Etag(),
-                ResponseEtag = Response.Headers.Etag()
+                RequestEtag = Request.Headers.Etag()
             };
         }
 
