@@ -1,9 +1,13 @@
+using Calrara.Fx.Json.Converters;
+using Newtonsoft.Json;
+
 namespace Calrara.Fx.Models.VersionedData
 {
     /// <summary>
     /// A version that is checked out for editing.
     /// </summary>
-    public interface ICheckedoutVersionedData<TVersionedDataType>
+    [JsonConverter(typeof(ModelClassJsonConverter), typeof(VersionedData<>))]
+    public interface ICheckedoutVersionedData<TVersionedDataType> : IVersionedData<TVersionedDataType>
     {
     }
 }

@@ -1,9 +1,17 @@
+using Calrara.Fx.Json.Converters;
+using Newtonsoft.Json;
+
 namespace Calrara.Fx.Models.VersionedData
 {
     /// <summary>
     /// One version of versioned data.
     /// </summary>
-    public interface IVersionedData<TVersionedDataType>
+    [JsonConverter(typeof(ModelClassJsonConverter), typeof(VersionedData<>))]
+    public interface IVersionedData<TVersionedDataType> : IVersionInformation
     {
+        /// <summary>
+        /// The data of this version.
+        /// </summary>
+        TVersionedDataType Data { get; }
     }
 }

@@ -6,7 +6,7 @@ namespace Calrara.Fx.Models.VersionedData
     /// <summary>
     /// Identifies one version by version id, service id and data type id.
     /// </summary>
-    public class VersionReference
+    public class VersionReference : IVersionReference
     {
         /// <summary>
         /// Creates an empty reference.
