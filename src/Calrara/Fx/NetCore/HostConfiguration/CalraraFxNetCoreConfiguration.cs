@@ -11,6 +11,7 @@ using Calrara.Fx.Models.Properties;
 using Calrara.Fx.Models.Properties.Primititives;
 using Calrara.Fx.Models.VersionedData;
 using Calrara.Fx.NetCore.Apps;
+using Calrara.Fx.NetCore.Data;
 using Calrara.Fx.NetCore.EnterpriseProperties;
 using Calrara.Fx.NetCore.Features;
 using Calrara.Fx.NetCore.FileStorage;
@@ -21,6 +22,8 @@ using Calrara.Fx.NetCore.Services;
 using Calrara.Fx.NetCore.VersionedData;
 using Calrara.Fx.Tenant;
 using Calrara.Fx.Users;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 
@@ -162,6 +165,13 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             where TVersionedDataType : DataToVersion, new()
             where TPermissionCheckerImpl : class, IVersionedDataTypePermissionHandler<TVersionedDataType>
         {
+            Config.ConfigureServices(services =>
+            {
+                services.AddDbContext<VersionedDataDbContext<TVersionedDataType>>((sp, options) =>
+                    options.UseSqlite(SqlResourceDatabase.GetConnectionString(sp.GetRequiredService<IConfiguration>(), sqlResourceId)));
+                services.AddScoped<IVersionedDataTypePermissionHandler<TVersionedDataType>, TPermissionCheckerImpl>();
+                services.AddScoped<IVersionedDataService<TVersionedDataType>, VersionedDataStorageService<TVersionedDataType>>();
+            });
             return this;
         }
 
