@@ -188,12 +188,11 @@ public class VersionedDataController<TVersionedDataType>(
     }
 
     /// <summary>
-    /// This action has no FromBody attribute on its list parameter, unlike its neighbours; the
-    /// identifiers are copied to an array before the service call. The result is keyed by string.
+    /// The identifiers are copied to an array before the service call. The result is keyed by string.
     /// </summary>
     [HttpPost]
     [Route("getlatestpublishedversionrefs")]
-    public async ValueTask<ApiResponse<IDictionary<string, IVersionReference>>> GetLatestPublishedAsync(IList<IVersionedDataIdentifier> dataIdentifiers)
+    public async ValueTask<ApiResponse<IDictionary<string, IVersionReference>>> GetLatestPublishedAsync([FromBody] IList<IVersionedDataIdentifier> dataIdentifiers)
     {
         try
         {
