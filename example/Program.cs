@@ -7,7 +7,7 @@ namespace Calrara.Fx.Example
 {
     /// <summary>
     /// The shortest Calrara web app: the full default configuration, plus the stand-ins for the
-    /// platform's remote services.
+    /// platform's remote services and one versioned data type.
     /// </summary>
     public static class Program
     {
@@ -28,6 +28,8 @@ namespace Calrara.Fx.Example
                 config.ConfigureServices(services => services.AddCalraraStandIns());
                 config.AddCalraraFxWebApp(options => options
                     .SetCurrentServiceId(ServiceId)
+                    // Versions kept in the database of ConnectionStrings:{this id} in appsettings.json.
+                    .AddVersionedDataStorageCapabilities<Announcement, AnnouncementPermissionHandler>(new Guid("5e0b7a4d-1c93-4f26-b8d1-2a6f9e3c7b50"))
                     // Browsers are sent to the sign-in page; other clients get 401.
                     .ConfigureCalraraAuthentication(authentication => authentication
                         .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))));
