@@ -10,7 +10,7 @@ namespace Calrara.Fx.Example
 {
     /// <summary>
     /// The shortest Calrara web app: the full default configuration, plus the stand-ins for the
-    /// platform's remote services.
+    /// platform's remote services and one versioned data type.
     /// </summary>
     public static class Program
     {
@@ -35,6 +35,8 @@ namespace Calrara.Fx.Example
                     .AddFeatureHandlers(features => features.AddTargetResolver<SiteFeatureTargetResolver>())
                     // Files of DocumentMetadata: records in the SQL resource below, content under the content root.
                     .AddFileStorageProvider<DocumentMetadata, ContentFolderFileStorageProvider>(new Guid("e2a7c5d1-8b3f-4a69-9c12-3f4d5e6a7b8c"))
+                    // Versions kept in the database of ConnectionStrings:{this id} in appsettings.json.
+                    .AddVersionedDataStorageCapabilities<Announcement, AnnouncementPermissionHandler>(new Guid("5e0b7a4d-1c93-4f26-b8d1-2a6f9e3c7b50"))
                     // Browsers are sent to the sign-in page; other clients get 401.
                     .ConfigureCalraraAuthentication(authentication => authentication
                         .ConfigureAuthenticationRedirect((context, request) => request.UserAgent.IsNotNull() && request.UserAgent.Contains("Mozilla"))

@@ -206,6 +206,13 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             where TVersionedDataType : DataToVersion, new()
             where TPermissionCheckerImpl : class, IVersionedDataTypePermissionHandler<TVersionedDataType>
         {
+            Config.ConfigureServices(services =>
+            {
+                services.AddDbContext<VersionedDataDbContext<TVersionedDataType>>((sp, options) =>
+                    options.UseSqlite(SqlResourceDatabase.GetConnectionString(sp.GetRequiredService<IConfiguration>(), sqlResourceId)));
+                services.AddScoped<IVersionedDataTypePermissionHandler<TVersionedDataType>, TPermissionCheckerImpl>();
+                services.AddScoped<IVersionedDataService<TVersionedDataType>, VersionedDataStorageService<TVersionedDataType>>();
+            });
             return this;
         }
 
