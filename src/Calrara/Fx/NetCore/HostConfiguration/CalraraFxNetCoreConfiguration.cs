@@ -16,13 +16,17 @@ using Calrara.Fx.NetCore.Features;
 using Calrara.Fx.NetCore.FileStorage;
 using Calrara.Fx.NetCore.Hosting;
 using Calrara.Fx.NetCore.Post;
+using Calrara.Fx.NetCore.PropertyConversion;
 using Calrara.Fx.NetCore.Repositories.Post;
 using Calrara.Fx.NetCore.Services;
 using Calrara.Fx.NetCore.VersionedData;
 using Calrara.Fx.Tenant;
 using Calrara.Fx.Users;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Extensions.Logging;
 using System;
+using System.Linq;
 
 namespace Calrara.Fx.NetCore.HostConfiguration
 {
@@ -94,6 +98,12 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             where IPermissionsChangedListenerImpl : class
             where DatabaseContext : class
         {
+            Config.ConfigureServices(services =>
+            {
+                services.AddScoped<IPermissionsChangedListenerImpl>();
+                // A context registered by AddDbContext stays as it is.
+                services.TryAddScoped<DatabaseContext>();
+            });
             return this;
         }
 
@@ -117,11 +127,17 @@ namespace Calrara.Fx.NetCore.HostConfiguration
 
         public ICalraraFxNetCoreOptionalImplementations AddAppHandlers(Action<IAppProviderOptions> configureOptions)
         {
+            var options = new AppProviderOptions();
+            configureOptions?.Invoke(options);
+            Config.ConfigureServices(services => services.AddSingleton<IAppProviderOptions>(options));
             return this;
         }
 
         public ICalraraFxNetCoreOptionalImplementations AddEnterprisePropertyFieldProvider(Action<IEnterprisePropertyFieldProviderOptions> configureOptions)
         {
+            var options = new EnterprisePropertyFieldProviderOptions();
+            configureOptions?.Invoke(options);
+            Config.ConfigureServices(services => services.AddSingleton<IEnterprisePropertyFieldProviderOptions>(options));
             return this;
         }
 
@@ -139,8 +155,13 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             return this;
         }
 
+        /// <summary>
+        /// The converters are gathered when the service asks for them, so later ones are included.
+        /// </summary>
         public ICalraraFxNetCoreOptionalImplementations AddCalraraIdentityPropertyConversionCapabilities()
         {
+            Config.ConfigureServices(services => services.TryAddScoped<IPropertyConverterService>(sp =>
+                new PropertyConverterService(sp.GetRequiredService<ILogger<PropertyConverterService>>(), () => sp.GetServices<IPropertyConverter>().ToList())));
             return this;
         }
 
@@ -155,6 +176,7 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             where TPropertyDefinition : PropertyDefinition<TPropertyValue>, new()
             where TPropertyValue : PropertyValue, new()
         {
+            Config.ConfigureServices(services => services.AddScoped<IPropertyDefinitionPrimitiveCreator<TPropertyDefinition, TPropertyValue>, TCreator>());
             return this;
         }
 
