@@ -3,7 +3,7 @@ namespace Calrara.Fx.Models.Properties
     /// <summary>
     /// Converts values of one property definition type.
     /// </summary>
-    public interface IPropertyConverter<TPropertyDefinition, TPropertyValue>
+    public interface IPropertyConverter<TPropertyDefinition, TPropertyValue> : IPropertyConverter
     {
     }
 }

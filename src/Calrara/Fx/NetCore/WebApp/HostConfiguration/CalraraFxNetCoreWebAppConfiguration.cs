@@ -630,6 +630,7 @@ namespace Calrara.Fx.NetCore.WebApp.HostConfiguration
                 Config.ConfigureServices(services =>
                 {
                     services.AddScoped<IPropertyConverter<TPropertyDefinition, TPropertyValue>, TConverter>();
+                    services.AddScoped<IPropertyConverter>(sp => sp.GetRequiredService<IPropertyConverter<TPropertyDefinition, TPropertyValue>>());
                 });
                 this.AddIdentityConversionService();
             });
