@@ -3,6 +3,7 @@ using Calrara.Fx.NetCore.WebApp.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using System;
+using System.Reflection;
 
 namespace Microsoft.AspNetCore.Hosting
 {
@@ -22,7 +23,11 @@ namespace Microsoft.AspNetCore.Hosting
             webHostBuilder.ConfigureServices((ctx, services) =>
                 (CalraraWebAppConfiguration.Instance as CalraraWebAppConfiguration)?.InitializeConfiguration((IConfigurationRoot)ctx.Configuration));
 
+            // Configure names this library as the application; the app stays the application, so
+            // that its own controllers are found.
+            var applicationName = webHostBuilder.GetSetting(WebHostDefaults.ApplicationKey) ?? Assembly.GetEntryAssembly()?.GetName().Name;
             IWebHostBuilderExtensions.Configure(webHostBuilder, (ctx, app) => { });
+            webHostBuilder.UseSetting(WebHostDefaults.ApplicationKey, applicationName);
 
             return webHostBuilder;
         }
