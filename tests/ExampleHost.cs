@@ -47,7 +47,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             return host;
         }
 
-        private static string FindExampleFolder()
+        internal static string FindExampleFolder()
         {
             var directory = new DirectoryInfo(AppContext.BaseDirectory);
             while (directory != null && !File.Exists(Path.Combine(directory.FullName, "example", "appsettings.json")))
@@ -70,7 +70,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
                 Directory.CreateDirectory(Path.Combine(target, Path.GetRelativePath(source, folder)));
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
