@@ -25,6 +25,7 @@ using Calrara.Fx.NetCore.Hosting;
 using Calrara.Fx.NetCore.ImageProcessing;
 using Calrara.Fx.NetCore.MediaPicker;
 using Calrara.Fx.NetCore.Post;
+using Calrara.Fx.NetCore.PropertyConversion;
 using Calrara.Fx.NetCore.Repositories.Post;
 using Calrara.Fx.NetCore.Services;
 using Calrara.Fx.NetCore.VersionedData;
@@ -33,7 +34,10 @@ using Calrara.Fx.Users;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Extensions.Logging;
 using System;
+using System.Linq;
 
 namespace Calrara.Fx.NetCore.HostConfiguration
 {
@@ -123,6 +127,12 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             where IPermissionsChangedListenerImpl : class
             where DatabaseContext : class
         {
+            Config.ConfigureServices(services =>
+            {
+                services.AddScoped<IPermissionsChangedListenerImpl>();
+                // A context registered by AddDbContext stays as it is.
+                services.TryAddScoped<DatabaseContext>();
+            });
             return this;
         }
 
@@ -161,11 +171,17 @@ namespace Calrara.Fx.NetCore.HostConfiguration
 
         public ICalraraFxNetCoreOptionalImplementations AddAppHandlers(Action<IAppProviderOptions> configureOptions)
         {
+            var options = new AppProviderOptions();
+            configureOptions?.Invoke(options);
+            Config.ConfigureServices(services => services.AddSingleton<IAppProviderOptions>(options));
             return this;
         }
 
         public ICalraraFxNetCoreOptionalImplementations AddEnterprisePropertyFieldProvider(Action<IEnterprisePropertyFieldProviderOptions> configureOptions)
         {
+            var options = new EnterprisePropertyFieldProviderOptions();
+            configureOptions?.Invoke(options);
+            Config.ConfigureServices(services => services.AddSingleton<IEnterprisePropertyFieldProviderOptions>(options));
             return this;
         }
 
@@ -183,8 +199,13 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             return this;
         }
 
+        /// <summary>
+        /// The converters are gathered when the service asks for them, so later ones are included.
+        /// </summary>
         public ICalraraFxNetCoreOptionalImplementations AddCalraraIdentityPropertyConversionCapabilities()
         {
+            Config.ConfigureServices(services => services.TryAddScoped<IPropertyConverterService>(sp =>
+                new PropertyConverterService(sp.GetRequiredService<ILogger<PropertyConverterService>>(), () => sp.GetServices<IPropertyConverter>().ToList())));
             return this;
         }
 
@@ -199,6 +220,7 @@ namespace Calrara.Fx.NetCore.HostConfiguration
             where TPropertyDefinition : PropertyDefinition<TPropertyValue>, new()
             where TPropertyValue : PropertyValue, new()
         {
+            Config.ConfigureServices(services => services.AddScoped<IPropertyDefinitionPrimitiveCreator<TPropertyDefinition, TPropertyValue>, TCreator>());
             return this;
         }
 
