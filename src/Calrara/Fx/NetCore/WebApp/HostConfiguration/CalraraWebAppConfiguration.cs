@@ -125,11 +125,12 @@ namespace Calrara.Fx.NetCore.WebApp.HostConfiguration
             foreach (var applicationAction in _applicationActions)
                 applicationAction(context, applicationBuilder);
 
-            if (services.GetService<IAuthenticationSchemeProvider>() != null)
+            var registered = services.GetRequiredService<IServiceProviderIsService>();
+            if (registered.IsService(typeof(IAuthenticationSchemeProvider)))
                 applicationBuilder.UseAuthentication();
-            if (services.GetService<IAuthorizationService>() != null)
+            if (registered.IsService(typeof(IAuthorizationService)))
                 applicationBuilder.UseAuthorization();
-            if (services.GetService<IActionDescriptorCollectionProvider>() != null)
+            if (registered.IsService(typeof(IActionDescriptorCollectionProvider)))
                 applicationBuilder.UseEndpoints(endpoints => endpoints.MapControllers());
         }
 
