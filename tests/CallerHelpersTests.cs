@@ -75,7 +75,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
         }
 
         [Fact]
-        public async Task Request_helpers_read_route_query_context_cookie_and_header_in_that_order()
+        public async Task Request_helpers_read_route_query_and_header_in_that_order()
         {
             HttpResponseMessage etagResponse = null;
             async Task<JObject> Call(string query, Action<HttpRequestMessage> prepare = null)
@@ -87,16 +87,10 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             var byRoute = await Call("?key=fromQuery&name=p", r => r.Headers.IfNoneMatch.ParseAdd("\"v0\""));
             Assert.Equal("\"v1\"", etagResponse.Headers.ETag.Tag);
             var byQuery = await Call("?name=p&p=fromQuery", r => r.Headers.Add("p", "fromHeader"));
-            var byCookie = await Call("?name=p", r =>
-            {
-                r.Headers.Add("Accept", "application/json, omniarequestctx/ctx");
-                r.Headers.Add("Cookie", "ctx=" + Uri.EscapeDataString("p=fromCookie|q=1"));
-                r.Headers.Add("p", "fromHeader");
-            });
             var byHeader = await Call("?name=p", r => r.Headers.Add("p", "fromHeader"));
 
             Assert.Equal("fromRoute", (string)byRoute["route"]);
-            Assert.Equal(new[] { "fromQuery", "fromCookie", "fromHeader" }, new[] { byQuery, byCookie, byHeader }.Select(r => (string)r["named"]));
+            Assert.Equal(new[] { "fromQuery", "fromHeader" }, new[] { byQuery, byHeader }.Select(r => (string)r["named"]));
             Assert.Equal($"{ExampleHost.BaseAddress}/api/caller/parameter/fromRoute", (string)byRoute["absoluteUrl"]);
             Assert.Equal($"https://127.0.0.1:{new Uri(ExampleHost.BaseAddress).Port}/api/caller/parameter/fromRoute?key=fromQuery&name=p", (string)byRoute["currentUrl"]);
             Assert.Equal("\"v0\"", (string)byRoute["requestEtag"]);

@@ -1,3 +1,7 @@
+using Calrara.Fx.NetCore.WebApp.Controllers.FileStorage;
+using Microsoft.AspNetCore.Mvc;
+using System.Reflection;
+
 namespace Calrara.Fx.FileStorage.HttpContract
 {
     /// <summary>
@@ -6,12 +10,12 @@ namespace Calrara.Fx.FileStorage.HttpContract
     public static class Routes
     {
         /// <summary>
-        /// Base route of the file storage controller for a metadata type, e.g.
-        /// "api/omniafilestorage/mymetadata".
+        /// Base route of the file storage controller for a metadata type: the controller's route,
+        /// then the type's name in lower case.
         /// </summary>
         public static string CreateBaseRouteForType<TFileMetadataType>()
         {
-            return "api/omniafilestorage/" + typeof(TFileMetadataType).Name.ToLowerInvariant();
+            return typeof(FileStorageController<>).GetCustomAttribute<RouteAttribute>().Template + "/" + typeof(TFileMetadataType).Name.ToLowerInvariant();
         }
     }
 }

@@ -1,3 +1,7 @@
+using Calrara.Fx.NetCore.WebApp.Controllers.Post;
+using Microsoft.AspNetCore.Mvc;
+using System.Reflection;
+
 namespace Calrara.Fx.Post.HttpContract
 {
     /// <summary>
@@ -6,11 +10,12 @@ namespace Calrara.Fx.Post.HttpContract
     public static class Routes
     {
         /// <summary>
-        /// Base route of the post controller for a post type, e.g. "api/post/mypost".
+        /// Base route of the post controller for a post type: the controller's route, then the
+        /// type's name in lower case.
         /// </summary>
         public static string CreateBaseRouteForType<TPostType>()
         {
-            return "api/post/" + typeof(TPostType).Name.ToLowerInvariant();
+            return typeof(PostController<,>).GetCustomAttribute<RouteAttribute>().Template + "/" + typeof(TPostType).Name.ToLowerInvariant();
         }
     }
 }

@@ -1,3 +1,6 @@
+using Microsoft.AspNetCore.Mvc;
+using System.Reflection;
+
 namespace Calrara.Fx.NetCore.WebApp.Controllers.VersionedData
 {
     /// <summary>
@@ -8,11 +11,12 @@ namespace Calrara.Fx.NetCore.WebApp.Controllers.VersionedData
         public static class Routes
         {
             /// <summary>
-            /// The base route of the versioned data controller for one data type.
+            /// The base route of the versioned data controller for one data type: the controller's
+            /// route, then the type's name in lower case.
             /// </summary>
             public static string CreateBaseRouteForType<TVersionedDataType>()
             {
-                return "api/omniaversioneddata/" + typeof(TVersionedDataType).Name.ToLowerInvariant();
+                return typeof(VersionedDataController<>).GetCustomAttribute<RouteAttribute>().Template + "/" + typeof(TVersionedDataType).Name.ToLowerInvariant();
             }
         }
     }
