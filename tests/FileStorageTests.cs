@@ -62,13 +62,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             Assert.Equal("my notes.pdf", download.Content.Headers.ContentDisposition.FileNameStar);
         }
 
-        private static async Task<HttpClient> SignedInClientAsync()
-        {
-            var client = await ExampleHost.ClientAsync();
-            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"TokenKey\":\"alice-token-key\"}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            client.DefaultRequestHeaders.Add("CalraraTokenKey", token);
-            return client;
-        }
+        private static Task<HttpClient> SignedInClientAsync() => ExampleHost.ClientAsync("alice-token-key");
 
         private static async Task<JToken> UploadAsync(HttpClient client, string fileName, string folder, string content)
         {

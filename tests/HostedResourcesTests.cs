@@ -6,7 +6,6 @@ using Calrara.Fx.Models.Hosting;
 using Calrara.Fx.NetCore.Hosting;
 using Calrara.Fx.NetCore.WebApp.Services;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -31,12 +30,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             return (client, name);
         }
 
-        private static async Task<HttpClient> SignedInAsync()
-        {
-            var client = await ExampleHost.ClientAsync();
-            client.DefaultRequestHeaders.Add("CalraraTokenKey", Base64UrlTextEncoder.Encode(Encoding.UTF8.GetBytes("{\"TokenKey\":\"alice-token-key\"}")));
-            return client;
-        }
+        private static Task<HttpClient> SignedInAsync() => ExampleHost.ClientAsync("alice-token-key");
 
         [Fact]
         public async Task Image_comes_with_its_type_and_a_year_of_public_cache_and_a_missing_one_is_404()

@@ -99,13 +99,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             };
         }
 
-        private static async Task<HttpClient> ClientAsync(string tokenKey)
-        {
-            var client = await ExampleHost.ClientAsync();
-            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{{\"TokenKey\":\"{tokenKey}\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            client.DefaultRequestHeaders.Add("CalraraTokenKey", token);
-            return client;
-        }
+        private static Task<HttpClient> ClientAsync(string tokenKey) => ExampleHost.ClientAsync(tokenKey);
 
         private static async Task<JObject> SendAsync(HttpClient client, HttpMethod method, string path, object body)
         {

@@ -1,5 +1,3 @@
-using System.Text;
-using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -9,16 +7,8 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
     {
         private const string Route = "/api/post/comment";
 
-        private static async Task<JObject> SendAsync(string user, HttpMethod method, string url, JToken body = null)
-        {
-            using var client = await ExampleHost.ClientAsync();
-            var request = new HttpRequestMessage(method, url);
-            request.Headers.Add("CalraraTokenKey", Base64UrlEncoder.Encode($"{{\"TokenKey\":\"{user}-token-key\"}}"));
-            if (body != null)
-                request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
-            var response = await client.SendAsync(request);
-            return JObject.Parse(await response.Content.ReadAsStringAsync());
-        }
+        private static Task<JObject> SendAsync(string user, HttpMethod method, string url, JToken body = null)
+            => SignedInApi.SendAsync(user, method, url, body?.ToString());
 
         private static async Task<JToken> CreateAsync(string user, string text, Guid topicId)
         {

@@ -64,9 +64,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
 
         private static async Task<(HttpResponseMessage, JToken)> PostAsync(string user, string path, string json)
         {
-            using var client = await ExampleHost.ClientAsync();
-            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{{\"TokenKey\":\"{user}-token-key\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            client.DefaultRequestHeaders.Add("CalraraTokenKey", token);
+            using var client = await ExampleHost.ClientAsync($"{user}-token-key");
             var response = await client.PostAsync("/api/security/" + path, new StringContent(json, Encoding.UTF8, "application/json"));
             return (response, JToken.Parse(await response.Content.ReadAsStringAsync()));
         }

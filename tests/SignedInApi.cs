@@ -10,10 +10,8 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
     {
         public static async Task<JObject> SendAsync(string user, HttpMethod method, string url, string json = null)
         {
-            using var client = await ExampleHost.ClientAsync();
-            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{{\"TokenKey\":\"{user}-token-key\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            using var client = await ExampleHost.ClientAsync($"{user}-token-key");
             var request = new HttpRequestMessage(method, url);
-            request.Headers.Add("CalraraTokenKey", token);
             if (json != null)
                 request.Content = new StringContent(json, Encoding.UTF8, "application/json");
             var response = await client.SendAsync(request);
