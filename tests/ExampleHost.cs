@@ -60,6 +60,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
 
             BaseAddress = $"http://127.0.0.1:{FreePort()}";
             CalraraWebAppConfiguration.Instance.ManuallyRegisterController().Add<CallerController>();
+            Environment.SetEnvironmentVariable(SharedConstants.EnvironmentVariables.CalraraServiceInfo.ServiceId.EnvironmentVariableName, Program.ServiceId.ToString());
             var host = Program.CreateHost(new[] { "--urls", BaseAddress }).Build();
             await host.StartAsync();
             return host;

@@ -1,6 +1,9 @@
 using System.Text;
 using Calrara.Fx.Example;
+using Calrara.Fx.Models.VersionedData;
+using Calrara.Fx.NetCore.VersionedData;
 using Calrara.Fx.NetCore.WebApp.Controllers.VersionedData;
+using Calrara.Fx.NetCore.WebApp.HostConfiguration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -13,9 +16,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
 
         private static async Task<JObject> PostAsync(string user, string action, object body)
         {
-            using var client = await ExampleHost.ClientAsync();
-            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{{\"TokenKey\":\"{user}-token-key\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            client.DefaultRequestHeaders.Add("CalraraTokenKey", token);
+            using var client = await ExampleHost.ClientAsync($"{user}-token-key");
             var response = await client.PostAsync(Route + action, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
             return JObject.Parse(await response.Content.ReadAsStringAsync());
         }
@@ -71,6 +72,28 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             // Bob may edit but, without the Tenant Administrator role, not publish.
             var versionId = (int)(await DataAsync("bob", "checkin", update))["versionId"];
             Assert.False((bool)(await PostAsync("bob", "publish", new { versionId }))["success"]);
+        }
+
+        [Fact]
+        public async Task A_data_type_owned_by_another_service_is_refused()
+        {
+            await ExampleHost.ClientAsync();
+            var configuration = new CalraraFxNetCoreWebAppConfiguration(CalraraWebAppConfiguration.Instance);
+
+            var error = Assert.Throws<ArgumentException>(() => configuration.AddVersionedDataStorageCapabilities<ForeignData, ForeignPermissions>(Guid.NewGuid()));
+
+            Assert.EndsWith($"current calrara service id is: {Program.ServiceId}", error.Message);
+        }
+
+        public class ForeignData : DataToVersion
+        {
+            public ForeignData() => CalraraServiceId = Guid.NewGuid();
+        }
+
+        public class ForeignPermissions : IVersionedDataTypePermissionHandler<ForeignData>
+        {
+            public ValueTask<bool> CanEditAsync(Guid id) => ValueTask.FromResult(true);
+            public ValueTask<bool> CanPublishAsync(Guid id) => ValueTask.FromResult(true);
         }
     }
 }

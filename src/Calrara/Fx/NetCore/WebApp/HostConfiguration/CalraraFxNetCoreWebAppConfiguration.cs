@@ -135,7 +135,7 @@ namespace Calrara.Fx.NetCore.WebApp.HostConfiguration
         public ICalraraFxWebAppOptionalImplementations AddVersionedDataStorageCapabilities<TVersionedDataType, TPermissionCheckerImpl>(Guid sqlResourceId, bool addWebApiController = true) where TVersionedDataType : DataToVersion, new() where TPermissionCheckerImpl : class, IVersionedDataTypePermissionHandler<TVersionedDataType>
         {
             var calraraServiceIdOwner = new TVersionedDataType().CalraraServiceId;
-            var currentCalraraServiceId = calraraServiceIdOwner.ToString();
+            var currentCalraraServiceId = Environment.GetEnvironmentVariable(SharedConstants.EnvironmentVariables.CalraraServiceInfo.ServiceId.EnvironmentVariableName);
             if (currentCalraraServiceId.IsNull())
                 throw new ArgumentException($"Can't get current calrara service id, missing environment variable {SharedConstants.EnvironmentVariables.CalraraServiceInfo.ServiceId.EnvironmentVariableName}");
             if (Guid.Parse(currentCalraraServiceId) != calraraServiceIdOwner)
@@ -180,7 +180,7 @@ namespace Calrara.Fx.NetCore.WebApp.HostConfiguration
         public ICalraraFxWebAppOptionalImplementations AddFileStorageProvider<TFileMetadataType, TFileStorageProviderImpl>(Guid sqlResourceId) where TFileMetadataType : FileMetadata, new() where TFileStorageProviderImpl : class, IFileStorageProvider<TFileMetadataType>
         {
             var calraraServiceIdOwner = new TFileMetadataType().CalraraServiceId;
-            var currentCalraraServiceId = calraraServiceIdOwner.ToString();
+            var currentCalraraServiceId = Environment.GetEnvironmentVariable(SharedConstants.EnvironmentVariables.CalraraServiceInfo.ServiceId.EnvironmentVariableName);
             if (currentCalraraServiceId.IsNull())
                 throw new ArgumentException($"Can't get current calrara service id, missing environment variable {SharedConstants.EnvironmentVariables.CalraraServiceInfo.ServiceId.EnvironmentVariableName}");
             if (Guid.Parse(currentCalraraServiceId) != calraraServiceIdOwner)
@@ -212,7 +212,7 @@ namespace Calrara.Fx.NetCore.WebApp.HostConfiguration
             where TPostEmailHandlerImpl : class, IPostEmailHandler<TPostType, TPostContext>, new()
         {
             var calraraServiceIdOwner = new TPostType().Context.CalraraServiceId;
-            var currentCalraraServiceId = calraraServiceIdOwner.ToString();
+            var currentCalraraServiceId = Environment.GetEnvironmentVariable(SharedConstants.EnvironmentVariables.CalraraServiceInfo.ServiceId.EnvironmentVariableName);
             if (currentCalraraServiceId.IsNull())
                 throw new ArgumentException($"Can't get current calrara service id, missing environment variable {SharedConstants.EnvironmentVariables.CalraraServiceInfo.ServiceId.EnvironmentVariableName}");
             if (Guid.Parse(currentCalraraServiceId) != calraraServiceIdOwner)
@@ -243,7 +243,7 @@ namespace Calrara.Fx.NetCore.WebApp.HostConfiguration
             where TPostEmailHandlerImpl : class, IPostEmailHandler<TPostType, TPostContext>, new()
         {
             var calraraServiceIdOwner = new TPostType().Context.CalraraServiceId;
-            var currentCalraraServiceId = calraraServiceIdOwner.ToString();
+            var currentCalraraServiceId = Environment.GetEnvironmentVariable(SharedConstants.EnvironmentVariables.CalraraServiceInfo.ServiceId.EnvironmentVariableName);
             if (currentCalraraServiceId.IsNull())
                 throw new ArgumentException($"Can't get current calrara service id, missing environment variable {SharedConstants.EnvironmentVariables.CalraraServiceInfo.ServiceId.EnvironmentVariableName}");
             if (Guid.Parse(currentCalraraServiceId) != calraraServiceIdOwner)
