@@ -10,7 +10,7 @@ namespace Calrara.Fx.Example
 {
     /// <summary>
     /// The shortest Calrara web app: the full default configuration, plus the stand-ins for the
-    /// platform's remote services and one versioned data type.
+    /// platform's remote services and the data types and providers that a caller hands in.
     /// </summary>
     public static class Program
     {
