@@ -4,9 +4,10 @@ using Newtonsoft.Json;
 namespace Calrara.Fx.Models.MediaPicker
 {
     /// <summary>
-    /// A transformed image as Base64, with the transformations applied to it.
+    /// A transformed image as Base64 (null when only the transformations changed), with the
+    /// transformations applied to it.
     /// </summary>
-    public class MediaPickerTransformedBase64Image
+    public class MediaPickerTransformedBase64Image : MediaPickerBase64Image
     {
         /// <summary>
         /// Creates an empty image.
@@ -19,37 +20,10 @@ namespace Calrara.Fx.Models.MediaPicker
         /// Creates an image.
         /// </summary>
         public MediaPickerTransformedBase64Image(string base64, string fileName, string altText, List<MediaPickerTransformation> transformations, string caption)
+            : base(base64, fileName, altText, caption)
         {
-            this.Base64 = base64;
-            this.FileName = fileName;
-            this.AltText = altText;
             this.Transformations = transformations;
-            this.Caption = caption;
         }
-
-        /// <summary>
-        /// Image content as Base64; null when only the transformations changed.
-        /// </summary>
-        [JsonProperty]
-        public string Base64 { get; private set; }
-
-        /// <summary>
-        /// File name of the image.
-        /// </summary>
-        [JsonProperty]
-        public string FileName { get; private set; }
-
-        /// <summary>
-        /// Alternate text.
-        /// </summary>
-        [JsonProperty]
-        public string AltText { get; private set; }
-
-        /// <summary>
-        /// Caption.
-        /// </summary>
-        [JsonProperty]
-        public string Caption { get; private set; }
 
         /// <summary>
         /// Transformations applied to the image.
