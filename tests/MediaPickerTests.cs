@@ -31,6 +31,13 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
 
             Assert.True((bool)(await SendAsync(client, HttpMethod.Post, $"/api/mediapicker/image/{id}/ensurerenditions", null))["success"]);
             Assert.Equal((160, 90), await SizeAsync(await client.GetAsync($"/api/mediapicker/image/{id}?renditionId=1")));
+            // Rendition 1 stores two scalings; a new area for it drops both.
+            await SizeAsync(await client.GetAsync($"/api/mediapicker/image/{id}?renditionId=1&scalingId=1"));
+            Assert.Equal((24, 14), await SizeAsync(await client.GetAsync($"/api/mediapicker/image/{id}?renditionId=1&scalingId=2")));
+            var updatedId = (int)(await SendAsync(client, HttpMethod.Put, "/api/mediapicker/image", new { mediaPickerImageId = id, transformedImage = new { },
+                renditionData = new[] { new { renditionId = 1, positionLeft = 0, positionTop = 0, width = 32, height = 32 } } }))["data"]["calraraImageId"];
+            await SendAsync(client, HttpMethod.Post, $"/api/mediapicker/image/{updatedId}/ensurerenditions", null);
+            Assert.Equal((24, 24), await SizeAsync(await client.GetAsync($"/api/mediapicker/image/{updatedId}?renditionId=1&scalingId=2")));
             // Scaling 1 (at most 40 px) of the cropped image, and of a 1:1 ratio rendition made on demand.
             Assert.Equal((40, 21), await SizeAsync(await client.GetAsync($"/api/mediapicker/image/{id}?scalingId=1")));
             Assert.Equal((100, 100), await SizeAsync(await client.GetAsync($"/api/mediapicker/image/{id}/red.png?renditionId=2")));

@@ -320,11 +320,7 @@ namespace Calrara.Fx.NetCore.WebApp.MediaPicker
                         {
                             if (string.IsNullOrEmpty(rendition.FileName))
                             {
-                                var scalingToRemove = scalingList.FirstOrDefault(s => s.RenditionId == rendition.RenditionId);
-                                if (scalingToRemove.IsNotNull())
-                                {
-                                    scalingList.Remove(scalingToRemove);
-                                }
+                                scalingList.RemoveAll(s => s.RenditionId == rendition.RenditionId);
                             }
                         }
                     }
