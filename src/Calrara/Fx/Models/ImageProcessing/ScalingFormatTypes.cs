@@ -18,11 +18,6 @@ namespace Calrara.Fx.Models.ImageProcessing
         /// <summary>
         /// PNG.
         /// </summary>
-        Png,
-
-        /// <summary>
-        /// WebP.
-        /// </summary>
-        Webp
+        Png
     }
 }

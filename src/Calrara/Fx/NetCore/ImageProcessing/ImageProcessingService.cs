@@ -4,7 +4,6 @@ using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats;
 using SixLabors.ImageSharp.Formats.Jpeg;
 using SixLabors.ImageSharp.Formats.Png;
-using SixLabors.ImageSharp.Formats.Webp;
 using SixLabors.ImageSharp.Processing;
 using System;
 using System.IO;
@@ -42,10 +41,9 @@ namespace Calrara.Fx.NetCore.ImageProcessing
                 {
                     ScalingFormatTypes.Png => new PngEncoder(),
                     ScalingFormatTypes.Jpeg => new JpegEncoder { Quality = scalingSettings.CompressQuality },
-                    ScalingFormatTypes.Webp => new WebpEncoder { Quality = scalingSettings.CompressQuality },
                     _ => format is PngFormat ? new PngEncoder() : new JpegEncoder { Quality = scalingSettings.CompressQuality }
                 };
-                var mimeType = encoder switch { PngEncoder => "image/png", WebpEncoder => "image/webp", _ => "image/jpeg" };
+                var mimeType = encoder switch { PngEncoder => "image/png", _ => "image/jpeg" };
 
                 var result = new MemoryStream();
                 await image.SaveAsync(result, encoder);
