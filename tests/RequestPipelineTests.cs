@@ -52,6 +52,9 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
 
             Assert.Equal("https://portal.example.com", allowed.Headers.GetValues("Access-Control-Allow-Origin").Single());
             Assert.False(other.Headers.Contains("Access-Control-Allow-Origin"));
+            // A listed origin with a scheme allows neither another scheme nor another port of its host.
+            Assert.False((await Preflight("http://portal.example.com")).Headers.Contains("Access-Control-Allow-Origin"));
+            Assert.False((await Preflight("https://portal.example.com:8443")).Headers.Contains("Access-Control-Allow-Origin"));
         }
 
         [Fact]

@@ -184,7 +184,11 @@ namespace Calrara.Fx.NetCore.WebApp.HostConfiguration.ConfiguredImplementations
 
                              string originHost = originUri.Host;
 
-                             var allowed = allowedOrigins.Any(q => string.Equals(GetHostName(q), originHost, StringComparison.OrdinalIgnoreCase));
+                             // An entry with a scheme allows only its own scheme, host and port; a bare
+                             // host such as "localhost" allows that host on any scheme and port.
+                             var allowed = allowedOrigins.Any(q => q.Contains("://")
+                                 ? Uri.TryCreate(q.Trim(), UriKind.Absolute, out var allowedUri) && Uri.Compare(allowedUri, originUri, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0
+                                 : string.Equals(GetHostName(q), originHost, StringComparison.OrdinalIgnoreCase));
 
                              if (allowed.Is(false))
                              {
