@@ -90,6 +90,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
 
             var brotli = await client.GetAsync(Bundle);
             Assert.Equal("br", brotli.Content.Headers.ContentEncoding.Single());
+            Assert.Equal(new[] { "Origin", "Accept-Encoding" }, brotli.Headers.Vary);
             using var decoded = new StreamReader(new BrotliStream(await brotli.Content.ReadAsStreamAsync(), CompressionMode.Decompress));
             Assert.Equal(Minified, await decoded.ReadToEndAsync());
         }

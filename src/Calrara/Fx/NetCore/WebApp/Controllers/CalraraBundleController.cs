@@ -83,8 +83,9 @@ namespace Calrara.Fx.NetCore.WebApp.Controllers
                 Public = true,
                 MaxAge = TimeSpan.FromSeconds(31536000)
             };
-            // Vary on Origin keeps shared caches from handing one origin's response to another.
-            this.Response.Headers["Vary"] = "Origin";
+            // Vary on Origin keeps shared caches from handing one origin's response to another,
+            // and on Accept-Encoding from handing Brotli bytes to a client that did not ask for them.
+            this.Response.Headers["Vary"] = "Origin, Accept-Encoding";
             if (data is ICalraraBundleStringResourceData stringResourceData)
             {
                 this.Response.ContentType = this.MimeTypeUtilService.GetMimeTypeFromFileExtension(fileType);
