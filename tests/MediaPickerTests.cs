@@ -42,6 +42,15 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             Assert.Equal((40, 21), await SizeAsync(await client.GetAsync($"/api/mediapicker/image/{id}?scalingId=1")));
             Assert.Equal((100, 100), await SizeAsync(await client.GetAsync($"/api/mediapicker/image/{id}/red.png?renditionId=2")));
             Assert.Equal((200, 100), await SizeAsync(await client.GetAsync($"/api/mediapicker/image/original/{id}")));
+            // The first crop of an image added without one, sent with no new image data.
+            var plainId = (int)(await SendAsync(client, HttpMethod.Post, "/api/mediapicker/image", NewImage(png, "red.png", PrivateImages, null, null)))["data"]["calraraImageId"];
+            var croppedId = (int)(await SendAsync(client, HttpMethod.Put, "/api/mediapicker/image", new { mediaPickerImageId = plainId,
+                transformedImage = new { transformations = new[] { new { type = "Crop", positionLeft = 0, positionTop = 0, width = 50, height = 20 } } } }))["data"]["calraraImageId"];
+            Assert.Equal((50, 20), await SizeAsync(await client.GetAsync($"/api/mediapicker/image/{croppedId}")));
+            // An image that can't be cropped is copied with its renditions.
+            var svgId = (int)(await SendAsync(client, HttpMethod.Post, "/api/mediapicker/image", NewImage(Convert.ToBase64String(Encoding.UTF8.GetBytes("<svg xmlns=\"http://www.w3.org/2000/svg\"/>")), "logo.svg", PrivateImages, null,
+                new { renditionId = 1, positionLeft = 0, positionTop = 0, width = 5, height = 5 })))["data"]["calraraImageId"];
+            Assert.True((bool)(await SendAsync(client, HttpMethod.Post, $"/api/mediapicker/image/{svgId}/copy", new { mediaPickerImageId = svgId, targetProviderContext = new { storageProviderContextId = PrivateImages } }))["success"]);
 
             var removed = await SendAsync(client, HttpMethod.Post, $"/api/mediapicker/image/{id}/remove", new { mediaPickerImageId = id });
             Assert.Equal(id, (int)removed["data"]["calraraImageId"]);

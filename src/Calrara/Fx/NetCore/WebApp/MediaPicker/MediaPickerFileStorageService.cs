@@ -237,6 +237,7 @@ namespace Calrara.Fx.NetCore.WebApp.MediaPicker
                 }
 
                 (imageStream, fullscaledImageFilePath) = await this.CreateScaledImageAndUpdateDataAsync(mediaPickerImage.CalraraImageId, streamToScale, persistedImage, imageScaling, renditionId);
+                streamToScale.Dispose();
             }
 
             return new Tuple<Stream, string>(imageStream, fullscaledImageFilePath);
@@ -614,8 +615,8 @@ namespace Calrara.Fx.NetCore.WebApp.MediaPicker
                     }
                     else
                     {
-                        //both could be default/null and then no need for cropping, otherwise need to comepare position and height/width values
-                        var lastTransformation = persistedImage.ProviderImageInformation?.Transformations.FirstOrDefault(td => td.Type == MediaPickerTransformationTypes.Crop) as MediaPickerCropTransformation;
+                        //a missing earlier crop counts as a default one, so a default crop needs no cropping, otherwise need to comepare position and height/width values
+                        var lastTransformation = persistedImage.ProviderImageInformation?.Transformations.FirstOrDefault(td => td.Type == MediaPickerTransformationTypes.Crop) as MediaPickerCropTransformation ?? new MediaPickerCropTransformation();
                         if (lastTransformation.IsNotNull() && (cropTransformation.Width != lastTransformation.Width || cropTransformation.Height != lastTransformation.Height
                             || cropTransformation.PositionTop != lastTransformation.PositionTop || cropTransformation.PositionLeft != lastTransformation.PositionLeft))
                         {
@@ -947,7 +948,7 @@ namespace Calrara.Fx.NetCore.WebApp.MediaPicker
                 throw new Exception("Cropping is not supported for this file type!");
             }
 
-            if (persistedImage.ProviderImageInformation.Renditions.IsNotNull())
+            if (persistedImage.ProviderImageInformation.Renditions.IsNotNull() && this.ImageProcessingService.ValidateFileType(fileExtension))
             {
                 var needToUpdateImageObject = false;
                 foreach (var rendition in persistedImage.ProviderImageInformation.Renditions)
