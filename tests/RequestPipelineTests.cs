@@ -87,6 +87,7 @@ namespace Calrara.Fx.NetCore.WebApp.Tests
             Assert.StartsWith("calrarasessioncachestate1=;", expired);
             Assert.Contains("hash", Uri.UnescapeDataString(fresh));
             Assert.DoesNotContain("1970", fresh);
+            Assert.Contains("domain=127.0.0.1;", fresh);
         }
 
         [Fact]

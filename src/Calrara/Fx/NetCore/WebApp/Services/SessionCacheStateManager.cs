@@ -11,6 +11,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 
 namespace Calrara.Fx.NetCore.WebApp.Services
 {
@@ -109,8 +110,8 @@ namespace Calrara.Fx.NetCore.WebApp.Services
                 var domain = this.HttpContext.Request.Host.Host;
                 // A host with more than two labels loses its first label, keeping the dot:
                 // "app.example.com" becomes ".example.com", so sibling subdomains share the
-                // cookie. "example.com" and "localhost" are kept as they are.
-                if (domain.Split('.').Length > 2)
+                // cookie. "example.com", "localhost" and an IP address are kept as they are.
+                if (domain.Split('.').Length > 2 && !IPAddress.TryParse(domain, out _))
                 {
                     domain = domain.Substring(domain.IndexOf("."));
                 }
@@ -139,8 +140,8 @@ namespace Calrara.Fx.NetCore.WebApp.Services
             }
             catch (Exception exception)
             {
-                this.Logger.LogError(exception, $"Error occurred in {new Action<Dictionary<string, SessionCacheStateItem>>(this.PersistCacheStateIntoCookie)}");
-                this.LogFileWriter.WriteLine($"Error occurred in {new Action<Dictionary<string, SessionCacheStateItem>>(this.PersistCacheStateIntoCookie)} - {exception}");          
+                this.Logger.LogError(exception, $"Error occurred in {nameof(this.PersistCacheStateIntoCookie)}");
+                this.LogFileWriter.WriteLine($"Error occurred in {nameof(this.PersistCacheStateIntoCookie)} - {exception}");          
             }
         }
         /// <summary>
