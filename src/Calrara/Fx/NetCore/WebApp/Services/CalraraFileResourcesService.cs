@@ -66,6 +66,7 @@ namespace Calrara.Fx.NetCore.WebApp.Services
                 }
                 else
                 {
+                    newPhysicalResourceProvider.Dispose();
                     DirectoryToFileProvider.TryGetValue(fileInfo.DirectoryName, out physicalResourceProvider);
                 }
             }
