@@ -617,8 +617,8 @@ namespace Calrara.Fx.NetCore.WebApp.MediaPicker
                     {
                         //a missing earlier crop counts as a default one, so a default crop needs no cropping, otherwise need to comepare position and height/width values
                         var lastTransformation = persistedImage.ProviderImageInformation?.Transformations.FirstOrDefault(td => td.Type == MediaPickerTransformationTypes.Crop) as MediaPickerCropTransformation ?? new MediaPickerCropTransformation();
-                        if (lastTransformation.IsNotNull() && (cropTransformation.Width != lastTransformation.Width || cropTransformation.Height != lastTransformation.Height
-                            || cropTransformation.PositionTop != lastTransformation.PositionTop || cropTransformation.PositionLeft != lastTransformation.PositionLeft))
+                        if (cropTransformation.Width != lastTransformation.Width || cropTransformation.Height != lastTransformation.Height
+                            || cropTransformation.PositionTop != lastTransformation.PositionTop || cropTransformation.PositionLeft != lastTransformation.PositionLeft)
                         {
                             transformation = cropTransformation;
                         }
